@@ -94,6 +94,27 @@ namespace DVBLinkBackend
     }
 
     /// <summary>
+    /// Manual recording of a channel from a start time (seconds since 1970-01-01 UTC) for a
+    /// duration in seconds.
+    /// </summary>
+    [XmlRoot(ElementName = "manual", IsNullable = false, Namespace = "http://www.tortetix.com")]
+    public class ManualSchedule
+    {
+        [XmlElement(ElementName = "channel_id"), DefaultValue(0L)]
+        public long ChannelID { get; set; }
+        [XmlElement(ElementName = "title"), DefaultValue("")]
+        public string Title { get; set; }
+        [XmlElement(ElementName = "start_time"), DefaultValue(0L)]
+        public long StartTime { get; set; }
+        [XmlElement(ElementName = "duration"), DefaultValue(0)]
+        public int Duration { get; set; }
+
+        public ManualSchedule()
+        {
+        }
+    }
+
+    /// <summary>
     /// Request body that names only the schedule to remove. Its DefaultValue drops a schedule_id of
     /// 0 from the XML.
     /// </summary>

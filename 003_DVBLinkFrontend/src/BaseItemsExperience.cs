@@ -232,7 +232,7 @@ namespace DVBLinkFrontend
         /// <summary>
         /// Tiles use the container's Logotype, or the folder image when it cannot be loaded.
         /// </summary>
-        private ThumbnailCommand CreateContainer(IModelItemOwner owner, Container container_info)
+        protected virtual ThumbnailCommand CreateContainer(IModelItemOwner owner, Container container_info)
         {
             ThumbnailCommand thumbnail = new ThumbnailCommand(owner, container_info.Logotype, DEFAULT_DIRECTORY_IMAGE);
             thumbnail.Data[Constants.CONTAINER_PROPERTY] = container_info;

@@ -26,24 +26,8 @@ namespace DVBLinkFrontend
     /// <summary>
     /// Атакой класс не должен содержать деструктор
     /// </summary>
-    [XmlRoot(ElementName = "item", IsNullable = false, Namespace = "http://www.tortetix.com")]
-    [XmlType("item")]
-    public class Item
+    public partial class Item
     {
-        /// <summary>
-        /// Идентификатор объекта
-        /// </summary>
-        [XmlElement(ElementName = "object_id")]
-        [DefaultValue("")]
-        public string ObjectID { get; set; }
-
-        /// <summary>
-        /// Идентификатор контейнера, в котором содержится объект
-        /// </summary>
-        [XmlElement(ElementName = "parent_id")]
-        [DefaultValue("")]
-        public string ParentID { get; set; }
-
         /// <summary>
         /// Тип объекта
         /// </summary>
@@ -56,12 +40,6 @@ namespace DVBLinkFrontend
         [XmlElement(ElementName = "ref_id")]
         [DefaultValue("")]
         public string RefID { get; set; }
-
-        /// <summary>
-        /// Миниатюра объекта
-        /// </summary>
-        [XmlElement(ElementName = "thumbnail")]
-        public string Thumbnail { get; set; }
 
         /// <summary>
         /// The constructor is protected, so only derived types such as RecordedTV can be

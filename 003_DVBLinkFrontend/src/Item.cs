@@ -10,7 +10,7 @@ namespace DVBLinkFrontend
     /// </summary>
     [XmlRootAttribute(ElementName = "item", Namespace = "http://www.tortetix.com", IsNullable = false)]
     [XmlTypeAttribute("item")]
-    public class Item
+    public partial class Item
     {
         /// <summary>
         /// DefaultValue lets XmlSerializer omit the element on write when the value equals the
