@@ -201,8 +201,8 @@ namespace DVBLinkBackend
                 string dll_path = DVBLinkSettings.GetInstallPath(); ;
                 // Add the separator so the file name isn't glued onto the folder name, for example
                 // "C:\TV" becomes "C:\TV\mc_config_provider.dll".
-                if (!dll_path.EndsWith("\\"))
-                    dll_path += "\\";
+                if (!dll_path.EndsWith(Path.DirectorySeparatorChar))
+                    dll_path += Path.DirectorySeparatorChar;
                 dll_path += DVBLINK_CONFIG_DLL_NAME;
                 if(!File.Exists(dll_path))
                     return false;
