@@ -71,9 +71,10 @@ namespace DVBLink.Common
         catch
           {
           }
+        // The next instance is made before this one goes, so the pipe never stops listening.
+        NamedPipeServerStream next = stop_.IsCancellationRequested ? null : Listen();
         pipe.Dispose();
-        if (!stop_.IsCancellationRequested)
-          pipe = Listen();
+        pipe = next;
         }
       }
     }
