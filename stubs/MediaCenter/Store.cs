@@ -54,6 +54,13 @@ namespace Microsoft.MediaCenter.Store
             }
         }
 
+        /// <summary>Forgets every object, as a new guide database would.</summary>
+        public void Clear()
+        {
+            lock (objects_)
+                objects_.Clear();
+        }
+
         public List<T> All<T>() where T : StoredObject
         {
             lock (objects_)
