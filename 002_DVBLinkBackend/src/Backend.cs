@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
 using Microsoft.MediaCenter;
+using Microsoft.MediaCenter.Guide;
 using Microsoft.MediaCenter.Hosting;
 using DVBLink.Common;
 
@@ -32,6 +36,7 @@ namespace DVBLinkBackend
 
             pipe_server_ = new PipeServer(DVBLinkConstants.DVBLINK_BACKEND_PIPE + Utils.GetPostfix(host_.MediaCenterEnvironment.Capabilities), OnPipeCommand);
             pipe_server_.Start();
+            ImportGuide();
         }
 
         public void Stop()
@@ -55,7 +60,10 @@ namespace DVBLinkBackend
             switch (data.Command)
             {
                 case DVBLinkConstants.COMMAND_SYNC_CHANNELS:
-                    response = Utils.XmlSerialize<bool>(!DVBLinkSettings.IsChannelSyncDisabled && data_provider_.SynchronizeChannels());
+                    bool synchronized = !DVBLinkSettings.IsChannelSyncDisabled && data_provider_.SynchronizeChannels();
+                    if (synchronized)
+                        ImportGuide();
+                    response = Utils.XmlSerialize<bool>(synchronized);
                     break;
                 case DVBLinkConstants.COMMAND_IS_RECORDER:
                     response = Utils.XmlSerialize<bool>(data_provider_.IsDefaultRecorderSelected());
@@ -93,6 +101,78 @@ namespace DVBLinkBackend
                 response = Localization.Instance.GetString(Localization.IDS_DVBLINK_INVALID_RESPONSE_MSG);
             data.Success = success;
             data.DataString = response;
+        }
+        #endregion
+
+        #region Guide import
+        /// <summary>
+        /// Fills the host's guide from the TV server, one backend at a time. The server's tuners stop
+        /// their own background scan; each merged channel of the main lineup that they tune gets
+        /// the EPG of its tuning frequency, or is mapped to the guide-service channel that its EPG id
+        /// names as "provider/call sign".
+        /// </summary>
+        private void ImportGuide()
+        {
+            using (Mutex mutex = new Mutex(false, Constants.DVBLINK_BACKEND_INSTANCE))
+            {
+                mutex.WaitOne();
+                try
+                {
+                    List<long> devices = MCDataBaseHelper.FindDVBLinkDevices(Constants.DVBLINK_DEVICE_NAME);
+                    foreach (long device_id in devices)
+                        MCDataBaseHelper.DisableBackgroundScan(device_id);
+                    List<long> dvblink_channels = MCDataBaseHelper.GetDVBLinkChannels(devices);
+
+                    foreach (long merged_channel_id in MCDataBaseHelper.GetMergedChannels(MCDataBaseHelper.GetMainLineup()))
+                    {
+                        MergedChannel merged_channel = MCDataBaseHelper.GetStoredObject<MergedChannel>(merged_channel_id);
+                        Channel tuned_channel = merged_channel == null ? null :
+                            new[] { merged_channel.PrimaryChannel }.Concat(merged_channel.SecondaryChannels).FirstOrDefault(c => c != null && dvblink_channels.Contains(c.Id));
+                        if (tuned_channel != null)
+                            ImportChannel(merged_channel, tuned_channel.TuningInfos.First(t => devices.Contains(t.Device.Id)));
+                    }
+
+                    MCDataBaseHelper.StartIndexer();
+                    if (data_provider_.IsEPGChannelRequired())
+                    {
+                        MCChannels channels = new MCChannels();
+                        foreach (long lineup_id in MCDataBaseHelper.GetWmisLineups())
+                            foreach (long channel_id in MCDataBaseHelper.GetLineupChannels(lineup_id))
+                                channels.Add(MCDataBaseHelper.GetChannelParams(channel_id));
+                        data_provider_.SendWmisChannels(Utils.XmlSerialize<MCChannels>(channels));
+                    }
+                }
+                finally
+                {
+                    mutex.ReleaseMutex();
+                }
+            }
+        }
+
+        private void ImportChannel(MergedChannel merged_channel, TuningInfo tuning)
+        {
+            string epg_id;
+            string epg;
+            if (!data_provider_.GetChannelEpgInfo(tuning.Frequency, out epg_id, out epg))
+                return;
+
+            string[] wmis_name = epg_id.Split('/');
+            Channel wmis_channel = wmis_name.Length == 2 ? MCGuideHelper.GetWmisChannel(wmis_name[0], wmis_name[1]) : null;
+            if (wmis_channel != null)
+            {
+                if (merged_channel.PrimaryChannel != wmis_channel)
+                {
+                    MCGuideHelper.SubscribeDeviceToLineup(tuning.Device.Id, wmis_channel.Lineup.Id);
+                    MCGuideHelper.SetWmisChannel(merged_channel, wmis_name[0], wmis_name[1]);
+                }
+                return;
+            }
+
+            MCGuideHelper.RemoveWmisChannel(merged_channel);
+            if (MCGuideHelper.GetEpgChannelId(merged_channel.Id) != epg_id)
+                MCGuideHelper.SetEpgChannelId(merged_channel.Id, epg_id);
+            if (epg.Length > 0)
+                MCGuideHelper.UpdateDVBLinkService(merged_channel, epg_id, Utils.XmlDeserialize<MCPrograms>(epg));
         }
         #endregion
     }

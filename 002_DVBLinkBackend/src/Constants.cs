@@ -10,6 +10,10 @@ namespace DVBLinkBackend
         /// changes this name.
         /// </summary>
         public const string DVBLINK_BACKEND_INSTANCE = "Global\\DVBLinkAddin-" + APPLICATION_GUID;
+        /// <summary>
+        /// The TV server's tuners carry this in their names.
+        /// </summary>
+        public const string DVBLINK_DEVICE_NAME = "DVBLink";
 
         /// <summary>
         /// Command names sent to the server; they must match its spelling exactly.
