@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using Microsoft.MediaCenter;
 using Microsoft.MediaCenter.Guide;
+using Microsoft.MediaCenter.Pvr;
 using Microsoft.MediaCenter.Hosting;
 using DVBLink.Common;
 
@@ -18,6 +19,7 @@ namespace DVBLinkBackend
         private AddInHost host_ = null;
         private DataProvider data_provider_ = new DataProvider();
         private PipeServer pipe_server_ = null;
+        private Recorder recorder_ = new Recorder(MCDataBaseHelper.MCObjectStore);
 
         public Backend(AddInHost host)
         {
@@ -91,6 +93,37 @@ namespace DVBLinkBackend
                     break;
                 case DVBLinkConstants.COMMAND_STOP_RECORDING:
                     response = Utils.XmlSerialize<bool>(data_provider_.StopRecording(request));
+                    break;
+                case Constants.COMMAND_GET_CHANNELS:
+                    MCChannels channels = new MCChannels();
+                    foreach (long channel_id in MCDataBaseHelper.GetMergedChannels(MCDataBaseHelper.GetMainLineup()))
+                        channels.Add(MCDataBaseHelper.GetChannelParams(channel_id));
+                    response = Utils.XmlSerialize<MCChannels>(channels);
+                    break;
+                case Constants.COMMAND_SEARCH_EPG:
+                    response = Utils.XmlSerialize<ChannelsIdWithPrograms>(SearchEpg(Utils.XmlDeserialize<EpgSearcher>(request)));
+                    break;
+                case Constants.COMMAND_ADD_SCHEDULE:
+                    response = Utils.XmlSerialize<Schedule>(AddSchedule(Utils.XmlDeserialize<Schedule>(request)));
+                    break;
+                case Constants.COMMAND_UPDATE_SCHEDULE:
+                    Schedule update = Utils.XmlDeserialize<Schedule>(request);
+                    FindStored<Request>(update.ScheduleID, r => !r.Complete).Cancel();
+                    response = Utils.XmlSerialize<Schedule>(AddSchedule(update));
+                    break;
+                case Constants.COMMAND_GET_SCHEDULES:
+                    response = Utils.XmlSerialize<Schedules>(GetSchedules());
+                    break;
+                case Constants.COMMAND_REMOVE_SCHEDULE:
+                    FindStored<Request>(Utils.XmlDeserialize<ScheduleRemover>(request).ScheduleID, r => !r.Complete).Cancel();
+                    response = Utils.XmlSerialize<bool>(true);
+                    break;
+                case Constants.COMMAND_GET_RECORDINGS:
+                    response = Utils.XmlSerialize<MCRecordings>(GetRecordings());
+                    break;
+                case Constants.COMMAND_REMOVE_RECORDING:
+                    FindStored<Recording>(Utils.XmlDeserialize<RecordingRemover>(request).RecordingID, r => r.State != RecordingState.Cancelled).Cancel();
+                    response = Utils.XmlSerialize<bool>(true);
                     break;
                 default:
                     success = false;
@@ -173,6 +206,134 @@ namespace DVBLinkBackend
                 MCGuideHelper.SetEpgChannelId(merged_channel.Id, epg_id);
             if (epg.Length > 0)
                 MCGuideHelper.UpdateDVBLinkService(merged_channel, epg_id, Utils.XmlDeserialize<MCPrograms>(epg));
+        }
+        #endregion
+
+        #region Recorder commands
+        /// <summary>
+        /// One program by its schedule entry id, the programs holding the keywords, or the programs
+        /// of the given channels, each under the id of the main lineup's channel that shows it.
+        /// </summary>
+        private ChannelsIdWithPrograms SearchEpg(EpgSearcher searcher)
+        {
+            ChannelsIdWithPrograms result = new ChannelsIdWithPrograms();
+            DateTime start_time = Utils.CTimeToDateTime(searcher.StartTime).ToLocalTime();
+            DateTime end_time = Utils.CTimeToDateTime(searcher.EndTime).ToLocalTime();
+            List<MergedChannel> channels = MCDataBaseHelper.GetMergedChannels(MCDataBaseHelper.GetMainLineup()).Select(id => MCDataBaseHelper.GetStoredObject<MergedChannel>(id)).ToList();
+
+            if (!String.IsNullOrEmpty(searcher.ProgramID))
+            {
+                ScheduleEntry entry = FindStored<ScheduleEntry>(long.Parse(searcher.ProgramID), e => e.Service != null);
+                MergedChannel channel = channels.FirstOrDefault(c => c.Service == entry.Service);
+                if (channel != null)
+                    result.Add(new ChannelIdWithProgram(channel.Id, new MCPrograms(MCGuideHelper.GetProgramInfo(entry.Id))));
+            }
+            else if (!String.IsNullOrEmpty(searcher.Keywords))
+            {
+                foreach (KeyValuePair<long, MCPrograms> found in MCGuideHelper.FindEpgData(searcher.Keywords, start_time, end_time, searcher.IsEpgShort))
+                    foreach (MergedChannel channel in channels.Where(c => c.Service != null && c.Service.Id == found.Key))
+                        result.Add(new ChannelIdWithProgram(channel.Id, found.Value));
+            }
+            else
+            {
+                foreach (long channel_id in searcher.ChannelIDs)
+                {
+                    MergedChannel channel = channels.FirstOrDefault(c => c.Id == channel_id);
+                    MCPrograms programs = channel == null ? null : MCGuideHelper.GetEpgData(channel.Service, start_time, end_time, searcher.IsEpgShort);
+                    if (programs != null)
+                        result.Add(new ChannelIdWithProgram(channel_id, programs));
+                }
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// A program once, or its series when repeat is set, or a manual time span of a channel,
+        /// with the host's recording defaults. The reply carries the new schedule id.
+        /// </summary>
+        private Schedule AddSchedule(Schedule schedule)
+        {
+            Request request = null;
+            if (schedule.IsByEpg)
+            {
+                ScheduleEntry entry = FindStored<ScheduleEntry>(schedule.ByEpg.ProgramID, e => e.Service != null);
+                MergedChannel channel = FindStored<MergedChannel>(schedule.ByEpg.ChannelID);
+                request = schedule.ByEpg.IsRepeat ? (Request)recorder_.CreateSeriesRequest(entry, channel) : recorder_.CreateOneTimeRequest(entry, channel);
+            }
+            else if (schedule.IsManual)
+            {
+                request = recorder_.CreateManualRequest(Utils.CTimeToDateTime(schedule.Manual.StartTime).ToLocalTime(), TimeSpan.FromSeconds(schedule.Manual.Duration),
+                    FindStored<MergedChannel>(schedule.Manual.ChannelID), schedule.Manual.Title);
+            }
+            else
+            {
+                throw new Exception(Localization.Instance.GetString(Localization.IDS_DVBLINK_INVALID_RESPONSE_MSG));
+            }
+
+            request.PrePaddingRequested = RecordingSettings.PrePadding;
+            request.PostPaddingRequested = RecordingSettings.PostPadding;
+            request.KeepLength = RecordingSettings.KeepUntil;
+            request.AnyChannel = RecordingSettings.IsAnyChannel;
+            request.AnyTime = RecordingSettings.IsSeriesAtAnyTime;
+            request.RunType = RecordingSettings.AllowedShowTypes;
+            request.AnyLanguage = RecordingSettings.IsAnyLanguage;
+            request.Update();
+            schedule.ScheduleID = request.Id;
+            return schedule;
+        }
+
+        private Schedules GetSchedules()
+        {
+            Schedules schedules = new Schedules();
+            foreach (Request request in recorder_.Requests)
+            {
+                Schedule schedule = null;
+                ManualRequest manual = request as ManualRequest;
+                if (manual != null)
+                {
+                    schedule = new Schedule(new ManualSchedule());
+                    schedule.Manual.ChannelID = manual.Channel.Id;
+                    schedule.Manual.Title = manual.Title;
+                    schedule.Manual.StartTime = Utils.DateTimeToCTime(manual.StartTime.ToUniversalTime());
+                    schedule.Manual.Duration = (int)manual.Duration.TotalSeconds;
+                }
+                else
+                {
+                    ScheduleEntry entry = request is SeriesRequest ? ((SeriesRequest)request).ScheduleEntry : ((OneTimeRequest)request).ScheduleEntry;
+                    schedule = new Schedule(new ByEpgSchedule(request.Channel.Id, entry.Id, request.IsRecurring));
+                }
+                schedule.ScheduleID = request.Id;
+                schedules.Items.Add(schedule);
+            }
+            return schedules;
+        }
+
+        private MCRecordings GetRecordings()
+        {
+            MCRecordings recordings = new MCRecordings();
+            foreach (Recording recording in recorder_.Recordings)
+            {
+                MCRecording item = new MCRecording();
+                item.RecordingID = recording.Id;
+                item.ScheduleID = recording.Request.Id;
+                item.ChannelID = recording.Request.Channel.Id;
+                item.IsActive = recording.State == RecordingState.Recording;
+                item.Program = MCGuideHelper.GetProgramInfo(recording.ScheduleEntry, false);
+                recordings.Add(item);
+            }
+            return recordings;
+        }
+
+        /// <summary>
+        /// The stored object of that id and type that the condition accepts; otherwise the command
+        /// fails with the key-not-found text.
+        /// </summary>
+        private static T FindStored<T>(long id, Func<T, bool> condition = null) where T : class
+        {
+            T found = MCDataBaseHelper.GetStoredObject<T>(id);
+            if (found == null || (condition != null && !condition(found)))
+                throw new Exception(Localization.Instance.GetString(Localization.IDS_DVBLINK_KEY_NOT_FOUND_MSG));
+            return found;
         }
         #endregion
     }

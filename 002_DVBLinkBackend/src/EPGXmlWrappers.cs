@@ -127,4 +127,84 @@ namespace DVBLinkBackend
         public ScheduleRemover()
         { }
     }
+
+    /// <summary>
+    /// Search of the guide between two times (seconds since 1970-01-01 UTC): one program by its id,
+    /// the programs whose fields hold the keywords, or else the programs of the given channels.
+    /// Short results carry only identity, timing, title and category flags.
+    /// </summary>
+    [XmlRoot(ElementName = "epg_search", IsNullable = false, Namespace = "http://www.tortetix.com")]
+    public class EpgSearcher
+    {
+        [XmlArray("channels_ids"), XmlArrayItem("channel_id")]
+        public ChannelIDList ChannelIDs { get; set; }
+        [XmlElement(ElementName = "program_id"), DefaultValue("")]
+        public string ProgramID { get; set; }
+        [XmlElement(ElementName = "keywords"), DefaultValue("")]
+        public string Keywords { get; set; }
+        [XmlElement(ElementName = "start_time"), DefaultValue(0L)]
+        public long StartTime { get; set; }
+        [XmlElement(ElementName = "end_time"), DefaultValue(0L)]
+        public long EndTime { get; set; }
+        [XmlElement(ElementName = "epg_short"), DefaultValue(false)]
+        public bool IsEpgShort { get; set; }
+
+        public EpgSearcher()
+        {
+            ChannelIDs = new ChannelIDList();
+        }
+    }
+
+    [XmlRoot(ElementName = "schedules", IsNullable = false, Namespace = "http://www.tortetix.com")]
+    public class Schedules
+    {
+        [XmlElement(ElementName = "schedule")]
+        public System.Collections.Generic.List<Schedule> Items { get; set; }
+
+        public Schedules()
+        {
+            Items = new System.Collections.Generic.List<Schedule>();
+        }
+    }
+
+    /// <summary>
+    /// One showing the recorder records, or has recorded, for a schedule.
+    /// </summary>
+    [XmlType("recording"), XmlRoot(ElementName = "recording", IsNullable = false, Namespace = "http://www.tortetix.com")]
+    public class MCRecording
+    {
+        [XmlElement(ElementName = "recording_id")]
+        public long RecordingID { get; set; }
+        [XmlElement(ElementName = "schedule_id")]
+        public long ScheduleID { get; set; }
+        [XmlElement(ElementName = "channel_id")]
+        public long ChannelID { get; set; }
+        [XmlElement(ElementName = "is_active"), DefaultValue(false)]
+        public bool IsActive { get; set; }
+        [XmlElement(ElementName = "program")]
+        public MCProgram Program { get; set; }
+
+        public MCRecording()
+        {
+        }
+    }
+
+    [XmlRoot(ElementName = "recordings", IsNullable = false, Namespace = "http://www.tortetix.com")]
+    public class MCRecordings : System.Collections.Generic.List<MCRecording>
+    {
+        public MCRecordings() : base() { }
+    }
+
+    /// <summary>
+    /// Request body that names only the recording to remove.
+    /// </summary>
+    [XmlRoot(ElementName = "remove_recording", IsNullable = false, Namespace = "http://www.tortetix.com")]
+    public class RecordingRemover
+    {
+        [XmlElement(ElementName = "recording_id"), DefaultValue(0L)]
+        public long RecordingID { get; set; }
+
+        public RecordingRemover()
+        { }
+    }
 }

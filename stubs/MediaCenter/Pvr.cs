@@ -90,10 +90,100 @@ namespace Microsoft.MediaCenter.Pvr
         }
     }
 
+    /// <summary>
+    /// What the recorder is asked to record, with its options. Update() schedules it again into the
+    /// schedule entries it matches; Cancel() ends it.
+    /// </summary>
     public class Request : StoredObject
     {
         public bool Complete { get; set; }
         public bool IsRecurring { get; set; }
+        public Channel Channel { get; set; }
+        public TimeSpan PrePaddingRequested { get; set; }
+        public TimeSpan PostPaddingRequested { get; set; }
+        public KeepLength KeepLength { get; set; }
+        public bool AnyChannel { get; set; }
+        public bool AnyTime { get; set; }
+        public bool AnyLanguage { get; set; }
+        public RunType RunType { get; set; }
+
+        public List<Recording> Recordings { get { return Store.All<Recording>().Where(r => r.Request == this).ToList(); } }
+
+        protected virtual bool Matches(ScheduleEntry entry) { return false; }
+
+        public override void Update()
+        {
+            Unschedule();
+            if (Complete)
+                return;
+            foreach (ScheduleEntry entry in Store.All<ScheduleEntry>().Where(e => e.Service != null && e.Program != null && Matches(e)))
+            {
+                if (entry.ProgramContent == null)
+                {
+                    entry.ProgramContent = new ProgramContent();
+                    entry.ProgramContent.Program = entry.Program;
+                    Store.Add(entry.ProgramContent);
+                }
+                RequestedProgram requested = new RequestedProgram();
+                requested.Request = this;
+                requested.WillRecord = true;
+                Store.Add(requested);
+                Recording recording = new Recording();
+                recording.Request = this;
+                recording.RequestedProgram = requested;
+                recording.ScheduleEntry = entry;
+                recording.State = RecordingState.Scheduled;
+                Store.Add(recording);
+                entry.ProgramContent.RequestedPrograms.Add(requested);
+                entry.ProgramContent.Recordings.Add(recording);
+            }
+        }
+
+        public void Cancel()
+        {
+            Complete = true;
+            Update();
+        }
+
+        private void Unschedule()
+        {
+            foreach (ProgramContent content in Store.All<ProgramContent>())
+            {
+                content.RequestedPrograms.RemoveAll(r => r.Request == this);
+                content.Recordings.RemoveAll(r => r.Request == this && r.State == RecordingState.Scheduled);
+            }
+            foreach (Recording recording in Recordings.Where(r => r.State == RecordingState.Scheduled))
+                recording.State = RecordingState.Cancelled;
+        }
+    }
+
+    public class OneTimeRequest : Request
+    {
+        public ScheduleEntry ScheduleEntry { get; set; }
+        protected override bool Matches(ScheduleEntry entry) { return entry == ScheduleEntry; }
+    }
+
+    /// <summary>Records every showing of a series on its channel, or on any channel.</summary>
+    public class SeriesRequest : Request
+    {
+        public SeriesInfo Series { get; set; }
+        public ScheduleEntry ScheduleEntry { get; set; }
+        protected override bool Matches(ScheduleEntry entry)
+        {
+            return Series != null && entry.Program.Series == Series && (AnyChannel || entry.Service == Channel.Service);
+        }
+    }
+
+    /// <summary>Records a channel from a start time for a duration: the entries overlapping that time.</summary>
+    public class ManualRequest : Request
+    {
+        public string Title { get; set; }
+        public DateTime StartTime { get; set; }
+        public TimeSpan Duration { get; set; }
+        protected override bool Matches(ScheduleEntry entry)
+        {
+            return entry.Service == Channel.Service && entry.StartTime < StartTime + Duration && entry.EndTime > StartTime;
+        }
     }
 
     public class RequestedProgram : StoredObject
@@ -107,8 +197,59 @@ namespace Microsoft.MediaCenter.Pvr
         public Recording() { Tags = new List<string>(); }
         public Request Request { get; set; }
         public RequestedProgram RequestedProgram { get; set; }
+        public ScheduleEntry ScheduleEntry { get; set; }
         public RecordingState State { get; set; }
         public List<string> Tags { get; private set; }
+
+        /// <summary>Drops this one showing; the request goes on.</summary>
+        public void Cancel()
+        {
+            State = RecordingState.Cancelled;
+            RequestedProgram.WillRecord = false;
+        }
+    }
+
+    /// <summary>Makes the requests; each is scheduled when it is updated.</summary>
+    public class Recorder
+    {
+        private ObjectStore store_;
+
+        public Recorder(ObjectStore store) { store_ = store; }
+
+        public List<Request> Requests { get { return store_.All<Request>().Where(r => !r.Complete).ToList(); } }
+        public List<Recording> Recordings { get { return store_.All<Recording>().Where(r => r.State != RecordingState.Cancelled).ToList(); } }
+
+        public OneTimeRequest CreateOneTimeRequest(ScheduleEntry entry, Channel channel)
+        {
+            OneTimeRequest request = new OneTimeRequest();
+            request.ScheduleEntry = entry;
+            return Schedule(request, channel);
+        }
+
+        public SeriesRequest CreateSeriesRequest(ScheduleEntry entry, Channel channel)
+        {
+            SeriesRequest request = new SeriesRequest();
+            request.ScheduleEntry = entry;
+            request.Series = entry.Program.Series;
+            request.IsRecurring = true;
+            return Schedule(request, channel);
+        }
+
+        public ManualRequest CreateManualRequest(DateTime start, TimeSpan duration, Channel channel, string title)
+        {
+            ManualRequest request = new ManualRequest();
+            request.StartTime = start;
+            request.Duration = duration;
+            request.Title = title;
+            return Schedule(request, channel);
+        }
+
+        private T Schedule<T>(T request, Channel channel) where T : Request
+        {
+            request.Channel = channel;
+            store_.Add(request);
+            return request;
+        }
     }
 
     public class Recordings : List<Recording>
