@@ -107,9 +107,11 @@ namespace DVBLinkBackend
                     response = Utils.XmlSerialize<Schedule>(AddSchedule(Utils.XmlDeserialize<Schedule>(request)));
                     break;
                 case Constants.COMMAND_UPDATE_SCHEDULE:
+                    // The schedule is replaced: the old one ends only once its successor is made.
                     Schedule update = Utils.XmlDeserialize<Schedule>(request);
-                    FindStored<Request>(update.ScheduleID, r => !r.Complete).Cancel();
+                    Request replaced = FindStored<Request>(update.ScheduleID, r => !r.Complete);
                     response = Utils.XmlSerialize<Schedule>(AddSchedule(update));
+                    replaced.Cancel();
                     break;
                 case Constants.COMMAND_GET_SCHEDULES:
                     response = Utils.XmlSerialize<Schedules>(GetSchedules());

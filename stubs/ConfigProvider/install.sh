@@ -12,4 +12,3 @@ cp "$here/build/mc_config_provider.dll" "$target/server/mc_config_provider.dll.n
 mv "$target/server/mc_config_provider.dll.new" "$target/server/mc_config_provider.dll"
 rm -rf "$target/server/data"
 cp -r "$here/data" "$target/server/data"
-touch "$target/dvblink.log"

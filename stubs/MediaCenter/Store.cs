@@ -74,6 +74,7 @@ namespace Microsoft.MediaCenter.Store
         public ObjectStore Store { get; internal set; }
         public bool IsLocked { get; private set; }
 
+        /// <summary>Commits the object's changes; in memory they are kept as they are made.</summary>
         public virtual void Update() { }
 
         public void Update(UpdateDelegate update)
