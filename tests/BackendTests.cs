@@ -63,17 +63,6 @@ namespace DVBLink.Tests
         }
 
         [Fact]
-        public void SyncIsRefusedWhileTheSettingsDisableIt()
-        {
-            TestEnvironment.Install(sync_disabled: true);
-            using (AddIn service = AddIn.BackgroundService())
-            {
-                Assert.False(AddIn.SendForBool("sync_channels"));
-                Assert.Equal("0", TestEnvironment.ReadData("refresh_count.txt"));
-            }
-        }
-
-        [Fact]
         public void ALibraryThatCannotLoadShowsItsDialog()
         {
             TestEnvironment.Install(install_path: "/nonexistent");

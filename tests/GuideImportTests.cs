@@ -12,13 +12,6 @@ namespace DVBLink.Tests
     {
         private static ObjectStore Store { get { return Microsoft.MediaCenter.Pvr.Util.DefaultObjectStore; } }
 
-        /// <summary>Installs the TV server and fills the host's guide from the start commands' guide file.</summary>
-        public static void InstallWithGuide()
-        {
-            TestEnvironment.Install();
-            GuideFile.Load(Store, Path.Combine(TestEnvironment.Root, "stubs/MediaCenterHost/guide.txt"));
-        }
-
         public static MergedChannel Merged(string call_sign)
         {
             return Store.All<MergedChannel>().Single(c => c.CallSign == call_sign);
@@ -43,7 +36,7 @@ namespace DVBLink.Tests
         [Fact]
         public void ProgrammesLandInTheChannelsOwnService()
         {
-            InstallWithGuide();
+            TestEnvironment.InstallWithGuide();
             int indexed = WDSHelper.NotificationCount;
             using (AddIn service = AddIn.BackgroundService())
             {
@@ -81,7 +74,7 @@ namespace DVBLink.Tests
         [Fact]
         public void ASecondImportReplacesChangedProgrammesAndKeepsTheOthers()
         {
-            InstallWithGuide();
+            TestEnvironment.InstallWithGuide();
             using (AddIn service = AddIn.BackgroundService())
             {
                 ScheduleEntry morning = Entries("ONE")[0];
@@ -100,7 +93,7 @@ namespace DVBLink.Tests
         [Fact]
         public void EntriesMoreThanADayOldAreRemoved()
         {
-            InstallWithGuide();
+            TestEnvironment.InstallWithGuide();
             Service listings = Merged("ONE").Service;
             AddEntry(listings, "Old Show", DateTime.Now.AddDays(-3));
             ScheduleEntry recent = AddEntry(listings, "Recent Show", DateTime.Now.AddHours(-12));
@@ -127,7 +120,7 @@ namespace DVBLink.Tests
         [Fact]
         public void AnEpgIdNamingAGuideServiceChannelMapsTheChannelUntilItNoLongerDoes()
         {
-            InstallWithGuide();
+            TestEnvironment.InstallWithGuide();
             using (AddIn service = AddIn.BackgroundService())
             {
                 MergedChannel three = Merged("THREE");
@@ -149,7 +142,7 @@ namespace DVBLink.Tests
         [Fact]
         public void TheServerGetsTheGuideServiceChannelsOnlyWhileItAsks()
         {
-            InstallWithGuide();
+            TestEnvironment.InstallWithGuide();
             using (AddIn service = AddIn.BackgroundService())
             {
                 Assert.Equal("0", TestEnvironment.ReadData("epg_needed.txt"));

@@ -54,7 +54,7 @@ namespace DVBLink.Tests
         [Fact]
         public void ChannelsAndGuideSearchesAnswerFromTheHostsGuide()
         {
-            GuideImportTests.InstallWithGuide();
+            TestEnvironment.InstallWithGuide();
             using (AddIn service = AddIn.BackgroundService())
             {
                 MCChannels channels = Command<MCChannels>("get_channels", Utils.XmlSerialize(new MCChannelsRequest()));
@@ -85,7 +85,7 @@ namespace DVBLink.Tests
         [Fact]
         public void SchedulesRecordOnceAsSeriesOrManuallyWithTheHostsDefaults()
         {
-            GuideImportTests.InstallWithGuide();
+            TestEnvironment.InstallWithGuide();
             using (AddIn service = AddIn.BackgroundService())
             {
                 Schedule once = Command<Schedule>("add_schedule", Utils.XmlSerialize(ByEpg("ONE", "Cooking Show", false)));
@@ -124,7 +124,7 @@ namespace DVBLink.Tests
         [Fact]
         public void SchedulesAndRecordingsAreUpdatedAndRemovedByTheirIds()
         {
-            GuideImportTests.InstallWithGuide();
+            TestEnvironment.InstallWithGuide();
             using (AddIn service = AddIn.BackgroundService())
             {
                 Schedule once = Command<Schedule>("add_schedule", Utils.XmlSerialize(ByEpg("TWO", "Football Live", false)));

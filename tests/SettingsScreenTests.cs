@@ -26,11 +26,13 @@ namespace DVBLink.Tests
                 Click(screen, "main_page", "Synchronize channels");
                 Assert.Equal("Channels were synchronized", screen.LastDialog.Text);
                 Assert.Equal("Information", screen.LastDialog.Caption);
+                Assert.Equal("1", TestEnvironment.ReadData("refresh_count.txt"));
 
                 TestEnvironment.Install(sync_disabled: true);
                 Click(screen, "main_page", "Synchronize channels");
                 Assert.Equal("Channel synchronization is disabled", screen.LastDialog.Text);
                 Assert.Equal("Error", screen.LastDialog.Caption);
+                Assert.Equal("0", TestEnvironment.ReadData("refresh_count.txt"));
             }
         }
 

@@ -38,6 +38,13 @@ namespace DVBLink.Tests
             CopyDirectory(Path.Combine(Root, "stubs/ConfigProvider/data"), DataDirectory);
         }
 
+        /// <summary>Installs the TV server and fills the host's guide from the start commands' guide file.</summary>
+        public static void InstallWithGuide()
+        {
+            Install();
+            Microsoft.MediaCenter.Guide.GuideFile.Load(Microsoft.MediaCenter.Pvr.Util.DefaultObjectStore, Path.Combine(Root, "stubs/MediaCenterHost/guide.txt"));
+        }
+
         public static string ReadData(string name)
         {
             return File.ReadAllText(Path.Combine(DataDirectory, name)).Trim();
