@@ -80,8 +80,6 @@ namespace Microsoft.MediaCenter.Guide
 
     public class MergedLineup : Lineup
     {
-        public int MergeCount { get; private set; }
-
         public List<Channel> GetGridChannels()
         {
             return GetChannels().ToList();
@@ -91,7 +89,6 @@ namespace Microsoft.MediaCenter.Guide
         {
             foreach (MergedChannel channel in GetChannels().OfType<MergedChannel>())
                 channel.FullMerge();
-            MergeCount++;
         }
     }
 

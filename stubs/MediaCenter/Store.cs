@@ -72,7 +72,6 @@ namespace Microsoft.MediaCenter.Store
     {
         public long Id { get; internal set; }
         public ObjectStore Store { get; internal set; }
-        public bool IsLocked { get; private set; }
 
         /// <summary>Commits the object's changes; in memory they are kept as they are made.</summary>
         public virtual void Update() { }
@@ -83,8 +82,8 @@ namespace Microsoft.MediaCenter.Store
             Update();
         }
 
-        public void Lock() { IsLocked = true; }
-        public void Unlock() { IsLocked = false; }
+        /// <summary>The in-memory store locks nothing, so there is nothing to release.</summary>
+        public void Unlock() { }
     }
 
     /// <summary>A key names the fields a stored object is sought by; null and "" count as equal.</summary>

@@ -41,12 +41,8 @@ namespace Microsoft.MediaCenter.UI
             set { if (description_ != value) { description_ = value; FirePropertyChanged("Description"); } }
         }
 
-        public event EventHandler<string> PropertyChanged;
-
         protected void FirePropertyChanged(string property)
         {
-            if (PropertyChanged != null)
-                PropertyChanged(this, property);
             if (PropertyChangedListener != null)
                 PropertyChangedListener(this, property);
         }
@@ -54,9 +50,7 @@ namespace Microsoft.MediaCenter.UI
 
     public class Command : ModelItem
     {
-        public Command() { }
         public Command(IModelItemOwner owner) : base(owner) { }
-        public Command(IModelItemOwner owner, string description, EventHandler invoked) : base(owner, description) { if (invoked != null) Invoked += invoked; }
 
         public event EventHandler Invoked;
 
@@ -107,13 +101,11 @@ namespace Microsoft.MediaCenter.UI
 
     public class ArrayListDataSet : ArrayList
     {
-        public ArrayListDataSet() { }
         public ArrayListDataSet(IModelItemOwner owner) { }
     }
 
     public class VirtualList : ArrayList
     {
-        public VirtualList() { }
         public VirtualList(IModelItemOwner owner, Delegate count_handler) { }
 
         public bool EnableSlowDataRequests { get; set; }
@@ -138,7 +130,6 @@ namespace Microsoft.MediaCenter.UI
         public object Chosen
         {
             get { return chosen_index_ >= 0 ? options_[chosen_index_] : null; }
-            set { ChosenIndex = options_.IndexOf(value); }
         }
 
         public int ChosenIndex
