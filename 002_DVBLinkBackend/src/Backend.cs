@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading;
 using Microsoft.MediaCenter;
 using Microsoft.MediaCenter.Guide;
@@ -44,7 +43,9 @@ namespace DVBLinkBackend
         public void Stop()
         {
             if (pipe_server_ != null)
+            {
                 pipe_server_.Stop();
+            }
             data_provider_.Term();
         }
         #endregion
@@ -64,7 +65,9 @@ namespace DVBLinkBackend
                 case DVBLinkConstants.COMMAND_SYNC_CHANNELS:
                     bool synchronized = !DVBLinkSettings.IsChannelSyncDisabled && data_provider_.SynchronizeChannels();
                     if (synchronized)
+                    {
                         ImportGuide();
+                    }
                     response = Utils.XmlSerialize<bool>(synchronized);
                     break;
                 case DVBLinkConstants.COMMAND_IS_RECORDER:
@@ -97,7 +100,9 @@ namespace DVBLinkBackend
                 case Constants.COMMAND_GET_CHANNELS:
                     MCChannels channels = new MCChannels();
                     foreach (long channel_id in MCDataBaseHelper.GetMergedChannels(MCDataBaseHelper.GetMainLineup()))
+                    {
                         channels.Add(MCDataBaseHelper.GetChannelParams(channel_id));
+                    }
                     response = Utils.XmlSerialize<MCChannels>(channels);
                     break;
                 case Constants.COMMAND_SEARCH_EPG:
@@ -109,7 +114,7 @@ namespace DVBLinkBackend
                 case Constants.COMMAND_UPDATE_SCHEDULE:
                     // The schedule is replaced: the old one ends only once its successor is made.
                     Schedule update = Utils.XmlDeserialize<Schedule>(request);
-                    Request replaced = FindStored<Request>(update.ScheduleID, r => !r.Complete);
+                    Request replaced = FindStored<Request>(update.ScheduleID, delegate(Request r) { return !r.Complete; });
                     response = Utils.XmlSerialize<Schedule>(AddSchedule(update));
                     replaced.Cancel();
                     break;
@@ -117,14 +122,14 @@ namespace DVBLinkBackend
                     response = Utils.XmlSerialize<Schedules>(GetSchedules());
                     break;
                 case Constants.COMMAND_REMOVE_SCHEDULE:
-                    FindStored<Request>(Utils.XmlDeserialize<ScheduleRemover>(request).ScheduleID, r => !r.Complete).Cancel();
+                    FindStored<Request>(Utils.XmlDeserialize<ScheduleRemover>(request).ScheduleID, delegate(Request r) { return !r.Complete; }).Cancel();
                     response = Utils.XmlSerialize<bool>(true);
                     break;
                 case Constants.COMMAND_GET_RECORDINGS:
                     response = Utils.XmlSerialize<MCRecordings>(GetRecordings());
                     break;
                 case Constants.COMMAND_REMOVE_RECORDING:
-                    FindStored<Recording>(Utils.XmlDeserialize<RecordingRemover>(request).RecordingID, r => r.State != RecordingState.Cancelled).Cancel();
+                    FindStored<Recording>(Utils.XmlDeserialize<RecordingRemover>(request).RecordingID, delegate(Recording r) { return r.State != RecordingState.Cancelled; }).Cancel();
                     response = Utils.XmlSerialize<bool>(true);
                     break;
                 default:
@@ -133,7 +138,9 @@ namespace DVBLinkBackend
                     break;
             }
             if (!success && response.Length == 0)
+            {
                 response = Localization.Instance.GetString(Localization.IDS_DVBLINK_INVALID_RESPONSE_MSG);
+            }
             data.Success = success;
             data.DataString = response;
         }
@@ -155,16 +162,25 @@ namespace DVBLinkBackend
                 {
                     List<long> devices = MCDataBaseHelper.FindDVBLinkDevices(Constants.DVBLINK_DEVICE_NAME);
                     foreach (long device_id in devices)
+                    {
                         MCDataBaseHelper.DisableBackgroundScan(device_id);
+                    }
                     List<long> dvblink_channels = MCDataBaseHelper.GetDVBLinkChannels(devices);
 
                     foreach (long merged_channel_id in MCDataBaseHelper.GetMergedChannels(MCDataBaseHelper.GetMainLineup()))
                     {
                         MergedChannel merged_channel = MCDataBaseHelper.GetStoredObject<MergedChannel>(merged_channel_id);
-                        Channel tuned_channel = merged_channel == null ? null :
-                            new[] { merged_channel.PrimaryChannel }.Concat(merged_channel.SecondaryChannels).FirstOrDefault(c => c != null && dvblink_channels.Contains(c.Id));
+                        if (merged_channel == null)
+                        {
+                            continue;
+                        }
+                        List<Channel> candidate_channels = new List<Channel>(merged_channel.SecondaryChannels);
+                        candidate_channels.Insert(0, merged_channel.PrimaryChannel);
+                        Channel tuned_channel = candidate_channels.Find(delegate(Channel c) { return c != null && dvblink_channels.Contains(c.Id); });
                         if (tuned_channel != null)
-                            ImportChannel(merged_channel, tuned_channel.TuningInfos.First(t => devices.Contains(t.Device.Id)));
+                        {
+                            ImportChannel(merged_channel, tuned_channel.TuningInfos.Find(delegate(TuningInfo t) { return devices.Contains(t.Device.Id); }));
+                        }
                     }
 
                     MCDataBaseHelper.StartIndexer();
@@ -172,8 +188,12 @@ namespace DVBLinkBackend
                     {
                         MCChannels channels = new MCChannels();
                         foreach (long lineup_id in MCDataBaseHelper.GetWmisLineups())
+                        {
                             foreach (long channel_id in MCDataBaseHelper.GetLineupChannels(lineup_id))
+                            {
                                 channels.Add(MCDataBaseHelper.GetChannelParams(channel_id));
+                            }
+                        }
                         data_provider_.SendWmisChannels(Utils.XmlSerialize<MCChannels>(channels));
                     }
                 }
@@ -189,7 +209,9 @@ namespace DVBLinkBackend
             string epg_id;
             string epg;
             if (!data_provider_.GetChannelEpgInfo(tuning.Frequency, out epg_id, out epg))
+            {
                 return;
+            }
 
             string[] wmis_name = epg_id.Split('/');
             Channel wmis_channel = wmis_name.Length == 2 ? MCGuideHelper.GetWmisChannel(wmis_name[0], wmis_name[1]) : null;
@@ -205,9 +227,13 @@ namespace DVBLinkBackend
 
             MCGuideHelper.RemoveWmisChannel(merged_channel);
             if (MCGuideHelper.GetEpgChannelId(merged_channel.Id) != epg_id)
+            {
                 MCGuideHelper.SetEpgChannelId(merged_channel.Id, epg_id);
+            }
             if (epg.Length > 0)
+            {
                 MCGuideHelper.UpdateDVBLinkService(merged_channel, epg_id, Utils.XmlDeserialize<MCPrograms>(epg));
+            }
         }
         #endregion
 
@@ -221,29 +247,44 @@ namespace DVBLinkBackend
             ChannelsIdWithPrograms result = new ChannelsIdWithPrograms();
             DateTime start_time = Utils.CTimeToDateTime(searcher.StartTime).ToLocalTime();
             DateTime end_time = Utils.CTimeToDateTime(searcher.EndTime).ToLocalTime();
-            List<MergedChannel> channels = MCDataBaseHelper.GetMergedChannels(MCDataBaseHelper.GetMainLineup()).Select(id => MCDataBaseHelper.GetStoredObject<MergedChannel>(id)).ToList();
+            List<MergedChannel> channels = new List<MergedChannel>();
+            foreach (long id in MCDataBaseHelper.GetMergedChannels(MCDataBaseHelper.GetMainLineup()))
+            {
+                channels.Add(MCDataBaseHelper.GetStoredObject<MergedChannel>(id));
+            }
 
             if (!String.IsNullOrEmpty(searcher.ProgramID))
             {
-                ScheduleEntry entry = FindStored<ScheduleEntry>(long.Parse(searcher.ProgramID), e => e.Service != null);
-                MergedChannel channel = channels.FirstOrDefault(c => c.Service == entry.Service);
+                ScheduleEntry entry = FindStored<ScheduleEntry>(long.Parse(searcher.ProgramID), delegate(ScheduleEntry e) { return e.Service != null; });
+                MergedChannel channel = channels.Find(delegate(MergedChannel c) { return c.Service == entry.Service; });
                 if (channel != null)
+                {
                     result.Add(new ChannelIdWithProgram(channel.Id, new MCPrograms(MCGuideHelper.GetProgramInfo(entry.Id))));
+                }
             }
             else if (!String.IsNullOrEmpty(searcher.Keywords))
             {
                 foreach (KeyValuePair<long, MCPrograms> found in MCGuideHelper.FindEpgData(searcher.Keywords, start_time, end_time, searcher.IsEpgShort))
-                    foreach (MergedChannel channel in channels.Where(c => c.Service != null && c.Service.Id == found.Key))
-                        result.Add(new ChannelIdWithProgram(channel.Id, found.Value));
+                {
+                    foreach (MergedChannel channel in channels)
+                    {
+                        if (channel.Service != null && channel.Service.Id == found.Key)
+                        {
+                            result.Add(new ChannelIdWithProgram(channel.Id, found.Value));
+                        }
+                    }
+                }
             }
             else
             {
                 foreach (long channel_id in searcher.ChannelIDs)
                 {
-                    MergedChannel channel = channels.FirstOrDefault(c => c.Id == channel_id);
+                    MergedChannel channel = channels.Find(delegate(MergedChannel c) { return c.Id == channel_id; });
                     MCPrograms programs = channel == null ? null : MCGuideHelper.GetEpgData(channel.Service, start_time, end_time, searcher.IsEpgShort);
                     if (programs != null)
+                    {
                         result.Add(new ChannelIdWithProgram(channel_id, programs));
+                    }
                 }
             }
             return result;
@@ -258,7 +299,7 @@ namespace DVBLinkBackend
             Request request = null;
             if (schedule.IsByEpg)
             {
-                ScheduleEntry entry = FindStored<ScheduleEntry>(schedule.ByEpg.ProgramID, e => e.Service != null);
+                ScheduleEntry entry = FindStored<ScheduleEntry>(schedule.ByEpg.ProgramID, delegate(ScheduleEntry e) { return e.Service != null; });
                 MergedChannel channel = FindStored<MergedChannel>(schedule.ByEpg.ChannelID);
                 request = schedule.ByEpg.IsRepeat ? (Request)recorder_.CreateSeriesRequest(entry, channel) : recorder_.CreateOneTimeRequest(entry, channel);
             }
@@ -330,11 +371,18 @@ namespace DVBLinkBackend
         /// The stored object of that id and type that the condition accepts; otherwise the command
         /// fails with the key-not-found text.
         /// </summary>
-        private static T FindStored<T>(long id, Func<T, bool> condition = null) where T : class
+        private static T FindStored<T>(long id) where T : class
+        {
+            return FindStored<T>(id, null);
+        }
+
+        private static T FindStored<T>(long id, Predicate<T> condition) where T : class
         {
             T found = MCDataBaseHelper.GetStoredObject<T>(id);
             if (found == null || (condition != null && !condition(found)))
+            {
                 throw new Exception(Localization.Instance.GetString(Localization.IDS_DVBLINK_KEY_NOT_FOUND_MSG));
+            }
             return found;
         }
         #endregion
