@@ -65,7 +65,7 @@ namespace DVBLink.Tests
         public void PipeDataSurvivesTheXmlRoundTrip()
         {
             string xml = Utils.XmlSerialize(new PipeData("get_object", "<a>&</a>", true));
-            Assert.StartsWith("<?xml", xml);
+            Assert.StartsWith("<?xml", xml, StringComparison.Ordinal);
             PipeData data = Utils.XmlDeserialize<PipeData>(xml);
             Assert.Equal("get_object", data.Command);
             Assert.Equal("<a>&</a>", data.DataString);

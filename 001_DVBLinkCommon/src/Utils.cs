@@ -17,7 +17,9 @@ namespace DVBLink.Common
       {
       using (MemoryStream stream = new MemoryStream())
         {
-        using (XmlWriter xmlWriter = XmlWriter.Create(stream))
+        XmlWriterSettings settings = new XmlWriterSettings();
+        settings.Encoding = new UTF8Encoding(false);
+        using (XmlWriter xmlWriter = XmlWriter.Create(stream, settings))
           {
           XmlSerializer xmlSerializer = new XmlSerializer(typeof(valueType));
           xmlSerializer.Serialize(xmlWriter, data);
