@@ -96,12 +96,13 @@ namespace DVBLink.Tests
             TestEnvironment.InstallWithGuide();
             Service listings = Merged("ONE").Service;
             AddEntry(listings, "Old Show", DateTime.Now.AddDays(-3));
+            AddEntry(listings, "Yesterday's Show", DateTime.Now.AddHours(-27));
             ScheduleEntry recent = AddEntry(listings, "Recent Show", DateTime.Now.AddHours(-12));
             using (AddIn service = AddIn.BackgroundService())
             {
                 // The detached entry and its cleared programme are taken again for new listings.
                 Assert.DoesNotContain(Entries("ONE"), e => e.StartTime < DateTime.Now.AddDays(-1));
-                Assert.DoesNotContain(Store.All<Program>(), p => p.Title == "Old Show");
+                Assert.DoesNotContain(Store.All<Program>(), p => p.Title == "Old Show" || p.Title == "Yesterday's Show");
                 Assert.Same(listings, recent.Service);
                 Assert.Equal("Recent Show", recent.Program.Title);
             }

@@ -238,13 +238,13 @@ namespace DVBLinkBackend
                 // on the Monday two weeks later.
                 DateTime prev_expired_dt = DateTime.Now.Subtract(new TimeSpan(1, 0, 0, 0)).ToUniversalTime();
                 DateTime future_expired_dt = prev_expired_dt.Add(new TimeSpan(1, 0, 0, 0)).AddDays(MAX_EPG_DAYS);
-                ScheduleEntry[] entries = dvblink_service.GetScheduleEntriesBetween(DateTime.MinValue, prev_expired_dt);
+                ScheduleEntry[] entries = dvblink_service.GetScheduleEntriesBetween(DateTime.MinValue, prev_expired_dt.ToLocalTime());
                 List<ScheduleEntry> past_entries = new List<ScheduleEntry>();
                 foreach (ScheduleEntry entry in entries)
                 {
                     // The range query can also return entries that overlap the cutoff. Only
                     // entries that have fully ended by the cutoff are removed.
-                    if (entry.EndTime <= prev_expired_dt)
+                    if (entry.EndTime <= prev_expired_dt.ToLocalTime())
                     {
                         past_entries.Add(entry);
                     }
@@ -264,7 +264,7 @@ namespace DVBLinkBackend
                         if (!UpdateScheduleEntry(dvblink_service, program_item))
                         {
                             DateTime end_date = start_date + TimeSpan.FromSeconds(program_item.Duration);
-                            entries = dvblink_service.GetScheduleEntriesBetween(start_date, end_date);
+                            entries = dvblink_service.GetScheduleEntriesBetween(start_date.ToLocalTime(), end_date.ToLocalTime());
                             if (entries.Length > 0)
                             {
                                 CleanupDVBLinkService(dvblink_service, entries.ToList<ScheduleEntry>());
@@ -462,7 +462,7 @@ namespace DVBLinkBackend
             // The id is the store id of the schedule entry, not of the program, so the same
             // program shown twice gives two ids.
             p_info.ID = entry.Id.ToString();
-            p_info.StartTime = Utils.DateTimeToCTime(entry.StartTime);
+            p_info.StartTime = Utils.DateTimeToCTime(entry.StartTime.ToUniversalTime());
             p_info.Duration = (int)entry.Duration.TotalSeconds;
             p_info.Title = program.Title;
 
