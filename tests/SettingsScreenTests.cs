@@ -103,6 +103,12 @@ namespace DVBLink.Tests
                 Assert.Equal("Recorder", screen.PageName);
                 Assert.Equal("The background service does not respond", screen.LastDialog.Text);
                 Assert.Equal("Error", screen.LastDialog.Caption);
+
+                Click(screen, "parental_page", "Unlock");
+                AddIn.Call(screen.Model("Application"), "OnPincodeEntered", "1234");
+                Assert.Equal("ParentalUnlock", screen.PageName);
+                Assert.Equal(2, screen.DialogCount);
+                Assert.Equal("The background service does not respond", screen.LastDialog.Text);
             }
         }
     }

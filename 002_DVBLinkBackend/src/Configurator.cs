@@ -298,20 +298,26 @@ namespace DVBLinkBackend
 
         /// <summary>
         /// Called from the PIN page. On success it leaves the PIN page first and then refreshes the
-        /// status on the parental page. There is no catch here, so a pipe failure propagates to the
-        /// caller.
+        /// status on the parental page. A pipe failure ends in an error dialog, as in MenuProcessing.
         /// </summary>
         [MarkupVisible]
         private void OnPincodeEntered(string pincode)
         {
-            if (DisableParentalControl(pincode))
+            try
             {
-                session_.BackPage();
-                UpdateParentalPage();
+                if (DisableParentalControl(pincode))
+                {
+                    session_.BackPage();
+                    UpdateParentalPage();
+                }
+                else
+                {
+                    MessageBoxShow(Localization.Instance.GetString("IDS_PARENTAL_PINCODE_ERROR_MSG"), Localization.Instance.GetString("IDS_CAPTION_WARNING"));
+                }
             }
-            else
+            catch (Exception e)
             {
-                MessageBoxShow(Localization.Instance.GetString("IDS_PARENTAL_PINCODE_ERROR_MSG"), Localization.Instance.GetString("IDS_CAPTION_WARNING"));
+                MessageBoxShow(e.Message, Localization.Instance.GetString("IDS_CAPTION_ERROR"));
             }
         }
 
