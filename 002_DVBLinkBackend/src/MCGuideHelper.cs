@@ -834,7 +834,8 @@ namespace DVBLinkBackend
             using (People people = new People(MCDataBaseHelper.MCObjectStore))
             {
                 Person person = people.FindOrCreate(person_name.Trim());
-                using (StoredObjectsEnumerator<ActorRole> roles = new ActorRoles(MCDataBaseHelper.MCObjectStore).GetStoredObjectsEnumerator())
+                using (ActorRoles all_roles = new ActorRoles(MCDataBaseHelper.MCObjectStore))
+                using (StoredObjectsEnumerator<ActorRole> roles = all_roles.GetStoredObjectsEnumerator())
                 {
                     ProgramPersonCharacterKey DummyProgramPersonCharacter = new ProgramPersonCharacterKey(program, person, string.Empty);
                     // The key pairs the program and person with an empty character. An approximate
@@ -862,7 +863,8 @@ namespace DVBLinkBackend
             using (People people = new People(MCDataBaseHelper.MCObjectStore))
             {
                 Person person = people.FindOrCreate(person_name.Trim());
-                using (StoredObjectsEnumerator<DirectorRole> roles = new DirectorRoles(MCDataBaseHelper.MCObjectStore).GetStoredObjectsEnumerator())
+                using (DirectorRoles all_roles = new DirectorRoles(MCDataBaseHelper.MCObjectStore))
+                using (StoredObjectsEnumerator<DirectorRole> roles = all_roles.GetStoredObjectsEnumerator())
                 {
                     ProgramPersonKey DummyProgramPersonCharacter = new ProgramPersonKey(program, person);
                     if (!roles.Seek(DummyProgramPersonCharacter, SeekType.Approximate))
@@ -886,7 +888,8 @@ namespace DVBLinkBackend
             using (People people = new People(MCDataBaseHelper.MCObjectStore))
             {
                 Person person = people.FindOrCreate(person_name.Trim());
-                using (StoredObjectsEnumerator<GuestActorRole> roles = new GuestActorRoles(MCDataBaseHelper.MCObjectStore).GetStoredObjectsEnumerator())
+                using (GuestActorRoles all_roles = new GuestActorRoles(MCDataBaseHelper.MCObjectStore))
+                using (StoredObjectsEnumerator<GuestActorRole> roles = all_roles.GetStoredObjectsEnumerator())
                 {
                     ProgramPersonCharacterKey DummyProgramPersonCharacter = new ProgramPersonCharacterKey(program, person, string.Empty);
                     if (!roles.Seek(DummyProgramPersonCharacter, SeekType.Approximate))
@@ -910,7 +913,8 @@ namespace DVBLinkBackend
             using (People people = new People(MCDataBaseHelper.MCObjectStore))
             {
                 Person person = people.FindOrCreate(person_name.Trim());
-                using (StoredObjectsEnumerator<ProducerRole> roles = new ProducerRoles(MCDataBaseHelper.MCObjectStore).GetStoredObjectsEnumerator())
+                using (ProducerRoles all_roles = new ProducerRoles(MCDataBaseHelper.MCObjectStore))
+                using (StoredObjectsEnumerator<ProducerRole> roles = all_roles.GetStoredObjectsEnumerator())
                 {
                     ProgramPersonKey DummyProgramPerson = new ProgramPersonKey(program, person);
                     if (!roles.Seek(DummyProgramPerson, SeekType.Approximate))
@@ -934,7 +938,8 @@ namespace DVBLinkBackend
             using (People people = new People(MCDataBaseHelper.MCObjectStore))
             {
                 Person person = people.FindOrCreate(person_name.Trim());
-                using (StoredObjectsEnumerator<WriterRole> roles = new WriterRoles(MCDataBaseHelper.MCObjectStore).GetStoredObjectsEnumerator())
+                using (WriterRoles all_roles = new WriterRoles(MCDataBaseHelper.MCObjectStore))
+                using (StoredObjectsEnumerator<WriterRole> roles = all_roles.GetStoredObjectsEnumerator())
                 {
                     ProgramPersonKey DummyProgramPerson = new ProgramPersonKey(program, person);
                     if (!roles.Seek(DummyProgramPerson, SeekType.Approximate))
@@ -958,7 +963,8 @@ namespace DVBLinkBackend
             using (People people = new People(MCDataBaseHelper.MCObjectStore))
             {
                 Person person = people.FindOrCreate(person_name.Trim());
-                using (StoredObjectsEnumerator<HostRole> roles = new HostRoles(MCDataBaseHelper.MCObjectStore).GetStoredObjectsEnumerator())
+                using (HostRoles all_roles = new HostRoles(MCDataBaseHelper.MCObjectStore))
+                using (StoredObjectsEnumerator<HostRole> roles = all_roles.GetStoredObjectsEnumerator())
                 {
                     ProgramPersonKey DummyProgramPerson = new ProgramPersonKey(program, person);
                     if (!roles.Seek(DummyProgramPerson, SeekType.Approximate))
@@ -1117,7 +1123,8 @@ namespace DVBLinkBackend
         /// </summary>
         private static Program GetAvaliableProgram()
         {
-            using (StoredObjectsEnumerator<Program> programs = new Programs(MCDataBaseHelper.MCObjectStore).GetStoredObjectsEnumerator())
+            using (Programs all_programs = new Programs(MCDataBaseHelper.MCObjectStore))
+            using (StoredObjectsEnumerator<Program> programs = all_programs.GetStoredObjectsEnumerator())
             {
                 TitleKey DummyTitle = new TitleKey(null);
                 if (programs.Seek(DummyTitle, SeekType.Approximate))
@@ -1138,7 +1145,8 @@ namespace DVBLinkBackend
         /// </summary>
         private static ScheduleEntry GetAvaliableSchedule()
         {
-            using (StoredObjectsEnumerator<ScheduleEntry> entries = new ScheduleEntries(MCDataBaseHelper.MCObjectStore).GetStoredObjectsEnumerator())
+            using (ScheduleEntries all_entries = new ScheduleEntries(MCDataBaseHelper.MCObjectStore))
+            using (StoredObjectsEnumerator<ScheduleEntry> entries = all_entries.GetStoredObjectsEnumerator())
             {
                 ProgramEndTimeKey DummyEndTimeKey = new ProgramEndTimeKey(null);
                 if (entries.Seek(DummyEndTimeKey, SeekType.Approximate))
@@ -1160,7 +1168,8 @@ namespace DVBLinkBackend
         /// </summary>
         private static ActorRole GetAvaliableActorRole(Person person)
         {
-            using (StoredObjectsEnumerator<ActorRole> roles = new ActorRoles(MCDataBaseHelper.MCObjectStore).GetStoredObjectsEnumerator())
+            using (ActorRoles all_roles = new ActorRoles(MCDataBaseHelper.MCObjectStore))
+            using (StoredObjectsEnumerator<ActorRole> roles = all_roles.GetStoredObjectsEnumerator())
             {
                 ProgramPersonCharacterKey DummyProgramPersonCharacter = new ProgramPersonCharacterKey(null, person, string.Empty);
                 if (roles.Seek(DummyProgramPersonCharacter, SeekType.Approximate))
@@ -1177,7 +1186,8 @@ namespace DVBLinkBackend
 
         private static DirectorRole GetAvaliableDirectorRole(Person person)
         {
-            using (StoredObjectsEnumerator<DirectorRole> roles = new DirectorRoles(MCDataBaseHelper.MCObjectStore).GetStoredObjectsEnumerator())
+            using (DirectorRoles all_roles = new DirectorRoles(MCDataBaseHelper.MCObjectStore))
+            using (StoredObjectsEnumerator<DirectorRole> roles = all_roles.GetStoredObjectsEnumerator())
             {
                 ProgramPersonKey DummyProgramPersonCharacter = new ProgramPersonKey(null, person);
                 if (roles.Seek(DummyProgramPersonCharacter, SeekType.Approximate))
@@ -1194,7 +1204,8 @@ namespace DVBLinkBackend
 
         private static GuestActorRole GetAvaliableGuestActorRole(Person person)
         {
-            using (StoredObjectsEnumerator<GuestActorRole> roles = new GuestActorRoles(MCDataBaseHelper.MCObjectStore).GetStoredObjectsEnumerator())
+            using (GuestActorRoles all_roles = new GuestActorRoles(MCDataBaseHelper.MCObjectStore))
+            using (StoredObjectsEnumerator<GuestActorRole> roles = all_roles.GetStoredObjectsEnumerator())
             {
                 ProgramPersonCharacterKey DummyProgramPersonCharacter = new ProgramPersonCharacterKey(null, person, string.Empty);
                 if (roles.Seek(DummyProgramPersonCharacter, SeekType.Approximate))
@@ -1211,7 +1222,8 @@ namespace DVBLinkBackend
 
         private static ProducerRole GetAvaliableProducerRole(Person person)
         {
-            using (StoredObjectsEnumerator<ProducerRole> roles = new ProducerRoles(MCDataBaseHelper.MCObjectStore).GetStoredObjectsEnumerator())
+            using (ProducerRoles all_roles = new ProducerRoles(MCDataBaseHelper.MCObjectStore))
+            using (StoredObjectsEnumerator<ProducerRole> roles = all_roles.GetStoredObjectsEnumerator())
             {
                 ProgramPersonKey DummyProgramPersonCharacter = new ProgramPersonKey(null, person);
                 if (roles.Seek(DummyProgramPersonCharacter, SeekType.Approximate))
@@ -1228,7 +1240,8 @@ namespace DVBLinkBackend
 
         private static WriterRole GetAvaliableWriterRole(Person person)
         {
-            using (StoredObjectsEnumerator<WriterRole> roles = new WriterRoles(MCDataBaseHelper.MCObjectStore).GetStoredObjectsEnumerator())
+            using (WriterRoles all_roles = new WriterRoles(MCDataBaseHelper.MCObjectStore))
+            using (StoredObjectsEnumerator<WriterRole> roles = all_roles.GetStoredObjectsEnumerator())
             {
                 ProgramPersonKey DummyProgramPersonCharacter = new ProgramPersonKey(null, person);
                 if (roles.Seek(DummyProgramPersonCharacter, SeekType.Approximate))
@@ -1245,7 +1258,8 @@ namespace DVBLinkBackend
 
         private static HostRole GetAvaliableHostRole(Person person)
         {
-            using (StoredObjectsEnumerator<HostRole> roles = new HostRoles(MCDataBaseHelper.MCObjectStore).GetStoredObjectsEnumerator())
+            using (HostRoles all_roles = new HostRoles(MCDataBaseHelper.MCObjectStore))
+            using (StoredObjectsEnumerator<HostRole> roles = all_roles.GetStoredObjectsEnumerator())
             {
                 ProgramPersonKey DummyProgramPersonCharacter = new ProgramPersonKey(null, person);
                 if (roles.Seek(DummyProgramPersonCharacter, SeekType.Approximate))
