@@ -36,15 +36,15 @@ namespace DVBLinkBackend
         /* Page visible stuff */
 
         [MarkupVisible]
-        private string Title { get { return Localization.Instance.GetString("IDS_ADDIN_TITLE"); } }
+        private string Title { get { return Localization.Instance.GetString(Localization.IDS_ADDIN_TITLE); } }
         [MarkupVisible]
-        private string SyncChannelsButtonName { get { return Localization.Instance.GetString("IDS_SYNC_CHANNELS_MENU_NAME"); } }
+        private string SyncChannelsButtonName { get { return Localization.Instance.GetString(Localization.IDS_SYNC_CHANNELS_MENU_NAME); } }
         [MarkupVisible]
-        private string RecorderSettingsButtonName { get { return Localization.Instance.GetString("IDS_REC_SETTINGS_MENU_NAME"); } }
+        private string RecorderSettingsButtonName { get { return Localization.Instance.GetString(Localization.IDS_REC_SETTINGS_MENU_NAME); } }
         [MarkupVisible]
-        private string ParentalControlButtonName { get { return Localization.Instance.GetString("IDS_PARENTAL_CONTROL_MENU_NAME"); } }
+        private string ParentalControlButtonName { get { return Localization.Instance.GetString(Localization.IDS_PARENTAL_CONTROL_MENU_NAME); } }
         [MarkupVisible]
-        private string RecorderSettingsTitle { get { return Localization.Instance.GetString("IDS_REC_SETTINGS_MENU_NAME").ToUpper(); } }
+        private string RecorderSettingsTitle { get { return Localization.Instance.GetString(Localization.IDS_REC_SETTINGS_MENU_NAME).ToUpper(); } }
         /// <summary>
         /// The notification fires only when the text actually changes, so assigning the same text
         /// again raises no event.
@@ -52,21 +52,21 @@ namespace DVBLinkBackend
         [MarkupVisible]
         private string RecorderSettingsMessage { get { return recorder_settings_; } set { if (recorder_settings_ != value) { recorder_settings_ = value; FirePropertyChanged("RecorderSettingsMessage"); } } }
         [MarkupVisible]
-        private string RecorderDefaultButtonName { get { return Localization.Instance.GetString("IDS_REC_SET_DEFAULT_MENU_NAME"); } }
+        private string RecorderDefaultButtonName { get { return Localization.Instance.GetString(Localization.IDS_REC_SET_DEFAULT_MENU_NAME); } }
         [MarkupVisible]
-        private string RecorderResetButtonName { get { return Localization.Instance.GetString("IDS_REC_RESET_MENU_NAME"); } }
+        private string RecorderResetButtonName { get { return Localization.Instance.GetString(Localization.IDS_REC_RESET_MENU_NAME); } }
         [MarkupVisible]
-        private string ParentalControlTitle { get { return Localization.Instance.GetString("IDS_PARENTAL_CONTROL_MENU_NAME").ToUpper(); } }
+        private string ParentalControlTitle { get { return Localization.Instance.GetString(Localization.IDS_PARENTAL_CONTROL_MENU_NAME).ToUpper(); } }
         [MarkupVisible]
         private string ParentalControlMessage { get { return parental_control_; } set { if (parental_control_ != value) { parental_control_ = value; FirePropertyChanged("ParentalControlMessage"); } } }
         [MarkupVisible]
-        private string ParentalLockButtonName { get { return Localization.Instance.GetString("IDS_PARENTAL_LOCK_MENU_NAME"); } }
+        private string ParentalLockButtonName { get { return Localization.Instance.GetString(Localization.IDS_PARENTAL_LOCK_MENU_NAME); } }
         [MarkupVisible]
-        private string ParentalUnlockButtonName { get { return Localization.Instance.GetString("IDS_PARENTAL_UNLOCK_MENU_NAME"); } }
+        private string ParentalUnlockButtonName { get { return Localization.Instance.GetString(Localization.IDS_PARENTAL_UNLOCK_MENU_NAME); } }
         [MarkupVisible]
-        private string ParentalPinCodeTitle { get { return Localization.Instance.GetString("IDS_PARENTAL_PINCODE_TITLE_MSG").ToUpper(); } }
+        private string ParentalPinCodeTitle { get { return Localization.Instance.GetString(Localization.IDS_PARENTAL_PINCODE_TITLE_MSG).ToUpper(); } }
         [MarkupVisible]
-        private string ParentalPinCodeMessage { get { return Localization.Instance.GetString("IDS_PARENTAL_PINCODE_MSG"); } }
+        private string ParentalPinCodeMessage { get { return Localization.Instance.GetString(Localization.IDS_PARENTAL_PINCODE_MSG); } }
         #endregion
 
         public Configurator(HistoryOrientedPageSession session, AddInHost host)
@@ -84,7 +84,7 @@ namespace DVBLinkBackend
             // The pipe name ends in a suffix derived from the host capabilities. A service
             // listening under any other name is never reached, and every command then fails with
             // the no-response error.
-            pipe_client_ = new PipeClientWrapper("dvblink-addin-pipe" + Utils.GetPostfix(host_.MediaCenterEnvironment.Capabilities));
+            pipe_client_ = new PipeClientWrapper(DVBLinkConstants.DVBLINK_BACKEND_PIPE + Utils.GetPostfix(host_.MediaCenterEnvironment.Capabilities));
         }
 
         #region IEntryPoint
@@ -113,49 +113,49 @@ namespace DVBLinkBackend
             {
                 if (MAIN_PAGE_LABEL == clicked_text) // process main page
                 {
-                    if (Localization.Instance.GetString("IDS_SYNC_CHANNELS_MENU_NAME") == command)
+                    if (Localization.Instance.GetString(Localization.IDS_SYNC_CHANNELS_MENU_NAME) == command)
                     {
                         SynchronizeChannels();
                     }
-                    else if (Localization.Instance.GetString("IDS_REC_SETTINGS_MENU_NAME") == command)
+                    else if (Localization.Instance.GetString(Localization.IDS_REC_SETTINGS_MENU_NAME) == command)
                     {
                         ShowRecorderPage();
                     }
-                    else if (Localization.Instance.GetString("IDS_PARENTAL_CONTROL_MENU_NAME") == command)
+                    else if (Localization.Instance.GetString(Localization.IDS_PARENTAL_CONTROL_MENU_NAME) == command)
                     {
                         ShowParentalPage();
                     }
                 }
                 else if (RECORDER_PAGE_LABEL == clicked_text) // process recorder page
                 {
-                    if (Localization.Instance.GetString("IDS_REC_SET_DEFAULT_MENU_NAME") == command)
+                    if (Localization.Instance.GetString(Localization.IDS_REC_SET_DEFAULT_MENU_NAME) == command)
                     {
                         SetDefaultRecording(false);
                     }
-                    else if (Localization.Instance.GetString("IDS_REC_RESET_MENU_NAME") == command)
+                    else if (Localization.Instance.GetString(Localization.IDS_REC_RESET_MENU_NAME) == command)
                     {
                         SetDefaultRecording(true);
                     }
                 }
                 else if (PARENTAL_PAGE_LABEL == clicked_text) // process parental page
                 {
-                    if (Localization.Instance.GetString("IDS_PARENTAL_LOCK_MENU_NAME") == command)
+                    if (Localization.Instance.GetString(Localization.IDS_PARENTAL_LOCK_MENU_NAME) == command)
                     {
                         EnableParentalControl();
                     }
-                    else if (Localization.Instance.GetString("IDS_PARENTAL_UNLOCK_MENU_NAME") == command)
+                    else if (Localization.Instance.GetString(Localization.IDS_PARENTAL_UNLOCK_MENU_NAME) == command)
                     {
                         ShowParentalUnlockPage();
                     }
                 }
                 else
                 {
-                    throw new Exception(Localization.Instance.GetString("IDS_DVBLINK_NOT_IMPLEMENTED_MSG"));
+                    throw new Exception(Localization.Instance.GetString(Localization.IDS_DVBLINK_NOT_IMPLEMENTED_MSG));
                 }
             }
             catch (Exception e)
             {
-                MessageBoxShow(e.Message, Localization.Instance.GetString("IDS_CAPTION_ERROR"));
+                MessageBoxShow(e.Message, Localization.Instance.GetString(Localization.IDS_CAPTION_ERROR));
             }
         }
         #endregion
@@ -185,11 +185,11 @@ namespace DVBLinkBackend
             // The service is asked each time. No recorder state is cached in this class.
             if (IsDefaultRecorder())
             {
-                RecorderSettingsMessage = Localization.Instance.GetString("IDS_MCE_USED_AS_DEFAULT_RECORDER_MSG");
+                RecorderSettingsMessage = Localization.Instance.GetString(Localization.IDS_MCE_USED_AS_DEFAULT_RECORDER_MSG);
             }
             else
             {
-                RecorderSettingsMessage = Localization.Instance.GetString("IDS_MCE_NOT_USED_AS_DEFAULT_RECORDER_MSG");
+                RecorderSettingsMessage = Localization.Instance.GetString(Localization.IDS_MCE_NOT_USED_AS_DEFAULT_RECORDER_MSG);
             }
         }
 
@@ -206,11 +206,11 @@ namespace DVBLinkBackend
         {
             if (IsChildProtectionEnabled())
             {
-                ParentalControlMessage = Localization.Instance.GetString("IDS_PARENTAL_LOCK_IS_ENABLED_MSG");
+                ParentalControlMessage = Localization.Instance.GetString(Localization.IDS_PARENTAL_LOCK_IS_ENABLED_MSG);
             }
             else
             {
-                ParentalControlMessage = Localization.Instance.GetString("IDS_PARENTAL_LOCK_IS_DISABLED_MSG");
+                ParentalControlMessage = Localization.Instance.GetString(Localization.IDS_PARENTAL_LOCK_IS_DISABLED_MSG);
             }
         }
 
@@ -230,18 +230,18 @@ namespace DVBLinkBackend
             PipeData data = null;
             // CommandExecute throws on a missing reply, a failed reply or a mismatched reply, so
             // data is set whenever it returns.
-            pipe_client_.CommandExecute("sync_channels", string.Empty, out data);
+            pipe_client_.CommandExecute(DVBLinkConstants.COMMAND_SYNC_CHANNELS, string.Empty, out data);
 
             // The service replies with an XML-serialized bool. False is raised as an exception,
             // which MenuProcessing shows as an error dialog.
             bool sync_result = Utils.XmlDeserialize<bool>(data.DataString);
             if (sync_result == false)
             {
-                throw new Exception(Localization.Instance.GetString("IDS_DVBLINK_SYNCHRONIZE_CHANNELS_DISABLED_MSG"));
+                throw new Exception(Localization.Instance.GetString(Localization.IDS_DVBLINK_SYNCHRONIZE_CHANNELS_DISABLED_MSG));
             }
             else
             {
-                MessageBoxShow(Localization.Instance.GetString("IDS_DVBLINK_SYNCHRONIZE_CHANNELS_MSG"), Localization.Instance.GetString("IDS_CAPTION_INFORMATION"));
+                MessageBoxShow(Localization.Instance.GetString(Localization.IDS_DVBLINK_SYNCHRONIZE_CHANNELS_MSG), Localization.Instance.GetString(Localization.IDS_CAPTION_INFORMATION));
             }
         }
 
@@ -252,7 +252,7 @@ namespace DVBLinkBackend
         private void SetDefaultRecording(bool reset)
         {
             PipeData data = null;
-            pipe_client_.CommandExecute("set_recorder", Utils.XmlSerialize<bool>(reset), out data);
+            pipe_client_.CommandExecute(DVBLinkConstants.COMMAND_SET_RECORDER, Utils.XmlSerialize<bool>(reset), out data);
 
             bool result = Utils.XmlDeserialize<bool>(data.DataString);
             if (result)
@@ -264,14 +264,14 @@ namespace DVBLinkBackend
         private bool IsDefaultRecorder()
         {
             PipeData data = null;
-            pipe_client_.CommandExecute("is_recorder", string.Empty, out data);
+            pipe_client_.CommandExecute(DVBLinkConstants.COMMAND_IS_RECORDER, string.Empty, out data);
             return Utils.XmlDeserialize<bool>(data.DataString);
         }
 
         private bool IsChildProtectionEnabled()
         {
             PipeData data = null;
-            pipe_client_.CommandExecute("is_parental_control", string.Empty, out data);
+            pipe_client_.CommandExecute(DVBLinkConstants.COMMAND_IS_PARENTAL_CONTROL, string.Empty, out data);
             return Utils.XmlDeserialize<bool>(data.DataString);
         }
 
@@ -279,7 +279,7 @@ namespace DVBLinkBackend
         {
             PipeData data = null;
             // Turning the lock on needs no PIN. Only turning it off sends one.
-            pipe_client_.CommandExecute("set_parental_control", string.Empty, out data);
+            pipe_client_.CommandExecute(DVBLinkConstants.COMMAND_SET_PARENTAL_CONTROL, string.Empty, out data);
 
             bool result = Utils.XmlDeserialize<bool>(data.DataString);
             if (result)
@@ -292,7 +292,7 @@ namespace DVBLinkBackend
         {
             PipeData data = null;
             // The PIN is sent as a serialized string, and the service decides whether it is valid.
-            pipe_client_.CommandExecute("reset_parental_control", Utils.XmlSerialize<string>(pincode), out data);
+            pipe_client_.CommandExecute(DVBLinkConstants.COMMAND_RESET_PARENTAL_CONTROL, Utils.XmlSerialize<string>(pincode), out data);
             return Utils.XmlDeserialize<bool>(data.DataString); ;
         }
 
@@ -312,19 +312,19 @@ namespace DVBLinkBackend
                 }
                 else
                 {
-                    MessageBoxShow(Localization.Instance.GetString("IDS_PARENTAL_PINCODE_ERROR_MSG"), Localization.Instance.GetString("IDS_CAPTION_WARNING"));
+                    MessageBoxShow(Localization.Instance.GetString(Localization.IDS_PARENTAL_PINCODE_ERROR_MSG), Localization.Instance.GetString(Localization.IDS_CAPTION_WARNING));
                 }
             }
             catch (Exception e)
             {
-                MessageBoxShow(e.Message, Localization.Instance.GetString("IDS_CAPTION_ERROR"));
+                MessageBoxShow(e.Message, Localization.Instance.GetString(Localization.IDS_CAPTION_ERROR));
             }
         }
 
         private void MessageBoxShow(string text, string caption)
         {
             // Modal dialog with a single OK button that closes by itself after 60 seconds.
-            host_.MediaCenterEnvironment.Dialog(text, caption, DialogButtons.Ok, 60, true);
+            host_.MediaCenterEnvironment.Dialog(text, caption, DialogButtons.Ok, DVBLinkConstants.DIALOG_VISIBLE_TIMEOUT_SEC, true);
         }
         #endregion
     }

@@ -58,9 +58,9 @@ namespace DVBLinkBackend
         else
         {
           host.MediaCenterEnvironment.Dialog(
-							 "Unable to load language resource file",
-							 "Error",
-							 DialogButtons.Ok, 60, true);
+							 DVBLinkConstants.ERROR_LANGUAGE_FILE,
+							 DVBLinkConstants.CAPTION_ERROR,
+							 DialogButtons.Ok, DVBLinkConstants.DIALOG_VISIBLE_TIMEOUT_SEC, true);
         }
       }
     }

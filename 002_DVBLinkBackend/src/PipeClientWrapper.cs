@@ -23,7 +23,7 @@ namespace DVBLinkBackend
         public void CommandExecute(string command, string xml_string, out PipeData response)
         {
             if (!SendCommand(command, xml_string, out response))
-                throw new Exception(Localization.Instance.GetString("IDS_DVBLINK_NOT_RESPONSE_MSG"));
+                throw new Exception(Localization.Instance.GetString(Localization.IDS_DVBLINK_NOT_RESPONSE_MSG));
 
             // On failure, the service's data string becomes the error text.
             if (!response.Success)
@@ -32,7 +32,7 @@ namespace DVBLinkBackend
             // The reply must echo the command name. A reply to a different command is treated like
             // no reply at all.
             if (command != response.Command)
-                throw new Exception(Localization.Instance.GetString("IDS_DVBLINK_NOT_RESPONSE_MSG"));
+                throw new Exception(Localization.Instance.GetString(Localization.IDS_DVBLINK_NOT_RESPONSE_MSG));
         }
 
         private bool SendCommand(string command, string xml_string, out PipeData response)

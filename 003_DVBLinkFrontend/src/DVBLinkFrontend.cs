@@ -67,7 +67,7 @@ namespace DVBLinkFrontend
                 else
                 {
                     // Shown with a 60-second timeout; the experience is not started.
-                    host.MediaCenterEnvironment.Dialog("Unable to load language resource file", "Error", DialogButtons.Ok, 60, true);
+                    host.MediaCenterEnvironment.Dialog(DVBLinkConstants.ERROR_LANGUAGE_FILE, DVBLinkConstants.CAPTION_ERROR, DialogButtons.Ok, DVBLinkConstants.DIALOG_VISIBLE_TIMEOUT_SEC, true);
                 }
             }
         } 

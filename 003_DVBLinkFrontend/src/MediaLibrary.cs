@@ -118,7 +118,7 @@ namespace DVBLinkFrontend
 
             // The pipe name is the fixed prefix plus Utils.GetPostfix of the host capabilities,
             // and the helper must listen under that same name.
-            this.pipe_client_ = new PipeClientWrapper("dvblink-addin-pipe" + Utils.GetPostfix(this.host_.MediaCenterEnvironment.Capabilities));
+            this.pipe_client_ = new PipeClientWrapper(DVBLinkConstants.DVBLINK_BACKEND_PIPE + Utils.GetPostfix(this.host_.MediaCenterEnvironment.Capabilities));
         }
 
         //Методы
@@ -171,7 +171,7 @@ namespace DVBLinkFrontend
                 PipeData response = null;
                 // The result is an empty string on any failure, so no reply and an empty address
                 // look the same.
-                this.pipe_client_.CommandExecute("get_server_address", string.Empty, out response);
+                this.pipe_client_.CommandExecute(DVBLinkConstants.COMMAND_GET_SERVER_ADDRESS, string.Empty, out response);
                 server_address = response.DataString;
             }
             catch
@@ -194,7 +194,7 @@ namespace DVBLinkFrontend
             try
             {
                 PipeData response = null;
-                this.pipe_client_.CommandExecute("get_object", xml_request, out response);
+                this.pipe_client_.CommandExecute(DVBLinkConstants.COMMAND_GET_OBJECT, xml_request, out response);
                 // The result is null on any failure: no reply, a server error, a reply to another
                 // command, or XML that does not deserialize.
                 item = Utils.XmlDeserialize<Object<T>>(response.DataString);
@@ -219,7 +219,7 @@ namespace DVBLinkFrontend
             try
             {
                 PipeData response = null;
-                this.pipe_client_.CommandExecute("remove_object", xml_request, out response);
+                this.pipe_client_.CommandExecute(DVBLinkConstants.COMMAND_REMOVE_OBJECT, xml_request, out response);
                 // The reply body is an XML-serialized bool. Any failure also gives false.
                 res = Utils.XmlDeserialize<bool>(response.DataString);
             }
@@ -243,7 +243,7 @@ namespace DVBLinkFrontend
             try
             {
                 PipeData response = null;
-                this.pipe_client_.CommandExecute("stop_recording", xml_request, out response);
+                this.pipe_client_.CommandExecute(DVBLinkConstants.COMMAND_STOP_RECORDING, xml_request, out response);
                 res = Utils.XmlDeserialize<bool>(response.DataString);
             }
             catch
@@ -303,8 +303,8 @@ namespace DVBLinkFrontend
         /// <param name="caption"></param>
         public void MessageBoxShow(string text, string caption)
         {
-            // Modal dialog with an OK button. The 60 is its timeout in seconds.
-            this.host_.MediaCenterEnvironment.Dialog(text, caption, DialogButtons.Ok, 60, true);
+            // Modal dialog with an OK button that closes by itself after DIALOG_VISIBLE_TIMEOUT_SEC seconds.
+            this.host_.MediaCenterEnvironment.Dialog(text, caption, DialogButtons.Ok, DVBLinkConstants.DIALOG_VISIBLE_TIMEOUT_SEC, true);
         }
 
         /// <summary>
@@ -317,7 +317,7 @@ namespace DVBLinkFrontend
         {
             // The dialog result is returned as an int. StopRecording compares it with
             // YES_BUTTON_ID.
-            return (int)this.host_.MediaCenterEnvironment.Dialog(text, caption, buttons, 60, true, null);
+            return (int)this.host_.MediaCenterEnvironment.Dialog(text, caption, buttons, DVBLinkConstants.DIALOG_VISIBLE_TIMEOUT_SEC, true, null);
         }
     }
 
