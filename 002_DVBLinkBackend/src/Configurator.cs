@@ -293,7 +293,7 @@ namespace DVBLinkBackend
             PipeData data = null;
             // The PIN is sent as a serialized string, and the service decides whether it is valid.
             pipe_client_.CommandExecute(DVBLinkConstants.COMMAND_RESET_PARENTAL_CONTROL, Utils.XmlSerialize<string>(pincode), out data);
-            return Utils.XmlDeserialize<bool>(data.DataString); ;
+            return Utils.XmlDeserialize<bool>(data.DataString);
         }
 
         /// <summary>

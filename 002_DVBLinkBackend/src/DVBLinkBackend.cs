@@ -198,7 +198,7 @@ namespace DVBLinkBackend
             try
             {
                 // construct full path
-                string dll_path = DVBLinkSettings.GetInstallPath(); ;
+                string dll_path = DVBLinkSettings.GetInstallPath();
                 // Add the separator so the file name isn't glued onto the folder name, for example
                 // "C:\TV" becomes "C:\TV\mc_config_provider.dll".
                 if (!dll_path.EndsWith(Path.DirectorySeparatorChar))

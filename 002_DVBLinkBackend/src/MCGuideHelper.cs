@@ -86,7 +86,7 @@ namespace DVBLinkBackend
             UId dvblink_service_uid = MCDataBaseHelper.GetDVBLinkServiceUId(merged_channel_id);
             if (dvblink_service_uid.Target != null)
             {
-                DVBLinkService dvblink_service = dvblink_service_uid.Target as DVBLinkService; ;
+                DVBLinkService dvblink_service = dvblink_service_uid.Target as DVBLinkService;
                 if (dvblink_service != null)
                 {
                     epg_id = dvblink_service.EpgId;
@@ -107,7 +107,7 @@ namespace DVBLinkBackend
             UId dvblink_service_uid = MCDataBaseHelper.GetDVBLinkServiceUId(merged_channel_id);
             if (dvblink_service_uid.Target != null)
             {
-                DVBLinkService dvblink_service = dvblink_service_uid.Target as DVBLinkService; ;
+                DVBLinkService dvblink_service = dvblink_service_uid.Target as DVBLinkService;
                 if (dvblink_service != null)
                 {
                     dvblink_service.EpgId = epg_channel_id;
@@ -279,17 +279,15 @@ namespace DVBLinkBackend
                 // ends up with DateTime.MinValue. It relies on ScheduleEntries being ordered so
                 // that Last is the latest entry.
                 dvblink_service.ScheduleEndTime = DateTime.MinValue;
+                if (!dvblink_service.ScheduleEntries.Empty)
                 {
-                    if (!dvblink_service.ScheduleEntries.Empty)
+                    ScheduleEntry schedule = dvblink_service.ScheduleEntries.Last<ScheduleEntry>();
+                    if (schedule != null)
                     {
-                        ScheduleEntry schedule = dvblink_service.ScheduleEntries.Last<ScheduleEntry>();
-                        if (schedule != null)
-                        {
-                            dvblink_service.ScheduleEndTime = schedule.EndTime;
-                        }
+                        dvblink_service.ScheduleEndTime = schedule.EndTime;
                     }
-                    dvblink_service.Update();
                 }
+                dvblink_service.Update();
             }
         }
 

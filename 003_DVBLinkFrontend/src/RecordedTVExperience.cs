@@ -261,8 +261,7 @@ namespace DVBLinkFrontend
             // Unlike the gallery info line, the date range is always added, even when StartTime is
             // 0. The end is StartTime plus Duration in seconds, so start 1000 with duration 3600
             // ends at 4600.
-            DateTime leftDate = Utils.CTimeToDateTime(recorded_tv.VideoInfo.StartTime);
-            DateTime start_date = leftDate.ToLocalTime();
+            DateTime start_date = Utils.CTimeToDateTime(recorded_tv.VideoInfo.StartTime).ToLocalTime();
             DateTime end_date = Utils.CTimeToDateTime(recorded_tv.VideoInfo.StartTime + recorded_tv.VideoInfo.Duration).ToLocalTime();
             metadata += string.Format(SUMMARY_DATE_TIME_FORMAT, start_date.ToShortDateString(), start_date.ToShortTimeString(), end_date.ToShortTimeString());
 
