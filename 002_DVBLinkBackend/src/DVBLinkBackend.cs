@@ -148,7 +148,7 @@ namespace DVBLinkBackend
         static extern int SendEPGChannelData(byte[] services);
 
         [DllImport("mc_config_provider.dll", EntryPoint = "GetChannelEPGInformation", CharSet = CharSet.Ansi)]
-        static extern int GetChannelEPGInformation(int channel_id, byte[] epg_id_buffer, ref int epg_id_len, byte[] epg_info_buffer, ref int epg_info_len);
+        static extern int GetChannelEPGInformation(int frequency, byte[] epg_id_buffer, ref int epg_id_len, byte[] epg_info_buffer, ref int epg_info_len);
 
         [DllImport("mc_config_provider.dll", EntryPoint = "RefreshChannelListAndEPG")]
         static extern int RefreshChannelListAndEPG();
@@ -169,7 +169,7 @@ namespace DVBLinkBackend
         static extern int DisableChildProtection(byte[] lockCode);
 
         [DllImport("mc_config_provider.dll", EntryPoint = "PlaybackGetObjects", CharSet = CharSet.Ansi)]
-        static extern int PlaybackGetObjects(byte[] object_filter, byte[] objects_buf, ref int epg_info_len);
+        static extern int PlaybackGetObjects(byte[] object_filter, byte[] objects_buf, ref int objects_buf_len);
 
         [DllImport("mc_config_provider.dll", EntryPoint = "PlaybackRemoveObject", CharSet = CharSet.Ansi)]
         static extern int PlaybackRemoveObject(byte[] object_remover);
@@ -266,22 +266,22 @@ namespace DVBLinkBackend
             epg_string = string.Empty;
             try
             {
-                int epg_id_srtingLength = CHANNEL_EPG_ID_BUFFER_LENGTH;
+                int epgIdStringLength = CHANNEL_EPG_ID_BUFFER_LENGTH;
                 int epgStringLength = CHANNEL_EPG_BUFFER_LENGTH;
-                byte[] epgIdString = new byte[epg_id_srtingLength];
+                byte[] epgIdString = new byte[epgIdStringLength];
                 byte[] epgString = new byte[epgStringLength];
                 // A negative result means the buffers were too small. The retry allocates them
                 // from the lengths the first call left in the ref arguments, and there is only one
                 // retry, so a second negative result returns false. Zero means failure and skips
                 // the retry.
-                int res = GetChannelEPGInformation((int)frequency, epgIdString, ref epg_id_srtingLength, epgString, ref epgStringLength);
+                int res = GetChannelEPGInformation((int)frequency, epgIdString, ref epgIdStringLength, epgString, ref epgStringLength);
                 if (res != 0)
                 {
                     if (res < 0)
                     {
-                        epgIdString = new byte[epg_id_srtingLength];
+                        epgIdString = new byte[epgIdStringLength];
                         epgString = new byte[epgStringLength];
-                        res = GetChannelEPGInformation((int)frequency, epgIdString, ref epg_id_srtingLength, epgString, ref epgStringLength);
+                        res = GetChannelEPGInformation((int)frequency, epgIdString, ref epgIdStringLength, epgString, ref epgStringLength);
                     }
                     if (res > 0)
                     {
@@ -399,23 +399,23 @@ namespace DVBLinkBackend
             xml_response = string.Empty;
             try
             {
-                int configStatusMessageLength = OBJECTS_BUFFER_LENGTH;
-                byte[] configStatusMessage = new byte[configStatusMessageLength];
-                // This uses the same grow-and-retry scheme as GetChannelEpgInformation: a negative
-                // result resizes the buffer from configStatusMessageLength and calls once more.
+                int objectsBufferLength = OBJECTS_BUFFER_LENGTH;
+                byte[] objectsBuffer = new byte[objectsBufferLength];
+                // This uses the same grow-and-retry scheme as GetChannelEpgInfo: a negative
+                // result resizes the buffer from objectsBufferLength and calls once more.
                 // The first buffer is 1048576 bytes (1 MiB), so larger replies take the second
                 // call.
-                int res = PlaybackGetObjects(Encoding.UTF8.GetBytes(xml_request), configStatusMessage, ref configStatusMessageLength);
+                int res = PlaybackGetObjects(Encoding.UTF8.GetBytes(xml_request), objectsBuffer, ref objectsBufferLength);
                 if (res != 0)
                 {
                     if (res < 0)
                     {
-                        configStatusMessage = new byte[configStatusMessageLength];
-                        res = PlaybackGetObjects(Encoding.UTF8.GetBytes(xml_request), configStatusMessage, ref configStatusMessageLength);
+                        objectsBuffer = new byte[objectsBufferLength];
+                        res = PlaybackGetObjects(Encoding.UTF8.GetBytes(xml_request), objectsBuffer, ref objectsBufferLength);
                     }
                     if (res > 0)
                     {
-                        xml_response = Encoding.UTF8.GetString(configStatusMessage);
+                        xml_response = Encoding.UTF8.GetString(objectsBuffer);
                         xml_response = xml_response.TrimEnd('\0');
                         ret = true;
                     }

@@ -864,8 +864,8 @@ namespace DVBLinkBackend
                 using (DirectorRoles all_roles = new DirectorRoles(MCDataBaseHelper.MCObjectStore))
                 using (StoredObjectsEnumerator<DirectorRole> roles = all_roles.GetStoredObjectsEnumerator())
                 {
-                    ProgramPersonKey DummyProgramPersonCharacter = new ProgramPersonKey(program, person);
-                    if (!roles.Seek(DummyProgramPersonCharacter, SeekType.Approximate))
+                    ProgramPersonKey DummyProgramPerson = new ProgramPersonKey(program, person);
+                    if (!roles.Seek(DummyProgramPerson, SeekType.Approximate))
                     {
                         DirectorRole role = GetAvaliableDirectorRole(person);
                         if (role == null)
@@ -1187,8 +1187,8 @@ namespace DVBLinkBackend
             using (DirectorRoles all_roles = new DirectorRoles(MCDataBaseHelper.MCObjectStore))
             using (StoredObjectsEnumerator<DirectorRole> roles = all_roles.GetStoredObjectsEnumerator())
             {
-                ProgramPersonKey DummyProgramPersonCharacter = new ProgramPersonKey(null, person);
-                if (roles.Seek(DummyProgramPersonCharacter, SeekType.Approximate))
+                ProgramPersonKey DummyProgramPerson = new ProgramPersonKey(null, person);
+                if (roles.Seek(DummyProgramPerson, SeekType.Approximate))
                 {
                     DirectorRole role = roles.Current;
                     if (role != null)
@@ -1223,8 +1223,8 @@ namespace DVBLinkBackend
             using (ProducerRoles all_roles = new ProducerRoles(MCDataBaseHelper.MCObjectStore))
             using (StoredObjectsEnumerator<ProducerRole> roles = all_roles.GetStoredObjectsEnumerator())
             {
-                ProgramPersonKey DummyProgramPersonCharacter = new ProgramPersonKey(null, person);
-                if (roles.Seek(DummyProgramPersonCharacter, SeekType.Approximate))
+                ProgramPersonKey DummyProgramPerson = new ProgramPersonKey(null, person);
+                if (roles.Seek(DummyProgramPerson, SeekType.Approximate))
                 {
                     ProducerRole role = roles.Current;
                     if (role != null)
@@ -1241,8 +1241,8 @@ namespace DVBLinkBackend
             using (WriterRoles all_roles = new WriterRoles(MCDataBaseHelper.MCObjectStore))
             using (StoredObjectsEnumerator<WriterRole> roles = all_roles.GetStoredObjectsEnumerator())
             {
-                ProgramPersonKey DummyProgramPersonCharacter = new ProgramPersonKey(null, person);
-                if (roles.Seek(DummyProgramPersonCharacter, SeekType.Approximate))
+                ProgramPersonKey DummyProgramPerson = new ProgramPersonKey(null, person);
+                if (roles.Seek(DummyProgramPerson, SeekType.Approximate))
                 {
                     WriterRole role = roles.Current;
                     if (role != null)
@@ -1259,8 +1259,8 @@ namespace DVBLinkBackend
             using (HostRoles all_roles = new HostRoles(MCDataBaseHelper.MCObjectStore))
             using (StoredObjectsEnumerator<HostRole> roles = all_roles.GetStoredObjectsEnumerator())
             {
-                ProgramPersonKey DummyProgramPersonCharacter = new ProgramPersonKey(null, person);
-                if (roles.Seek(DummyProgramPersonCharacter, SeekType.Approximate))
+                ProgramPersonKey DummyProgramPerson = new ProgramPersonKey(null, person);
+                if (roles.Seek(DummyProgramPerson, SeekType.Approximate))
                 {
                     HostRole role = roles.Current;
                     if (role != null)

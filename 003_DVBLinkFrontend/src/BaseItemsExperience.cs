@@ -27,7 +27,7 @@ namespace DVBLinkFrontend
         /// <summary>
         /// Value is in milliseconds: Thread.Sleep waits 1.5 s.
         /// </summary>
-        private static readonly int WAIT_AFTER_STOP_TIMEOUT_SEC = 1500; //msec
+        private static readonly int WAIT_AFTER_STOP_TIMEOUT_MS = 1500;
 
         private GalleryPage gallery_page_;
         /// <summary>
@@ -536,7 +536,7 @@ namespace DVBLinkFrontend
             if (MediaLibrary.Current.MediaExperience != null && MediaLibrary.Current.MediaExperience.Transport != null && PlayState.Undefined != MediaLibrary.Current.MediaExperience.Transport.PlayState)
             {
                 MediaLibrary.Current.MediaExperience.Transport.PlayRate = 0;
-                Thread.Sleep(WAIT_AFTER_STOP_TIMEOUT_SEC);
+                Thread.Sleep(WAIT_AFTER_STOP_TIMEOUT_MS);
             }
         }
 

@@ -30,37 +30,37 @@ namespace DVBLinkFrontend
         /// <returns></returns>
         protected override ThumbnailCommand CreateContainer(IModelItemOwner owner, Container container_info)
         {
-            ThumbnailCommand container = new ThumbnailCommand(owner, container_info.Logotype, DEFAULT_CATEGORY_IMAGE);
+            ThumbnailCommand thumbnail = new ThumbnailCommand(owner, container_info.Logotype, DEFAULT_CATEGORY_IMAGE);
 
-            container.Data[Constants.CONTAINER_PROPERTY] = container_info;
+            thumbnail.Data[Constants.CONTAINER_PROPERTY] = container_info;
 
             // The container is read back from the sender's Data rather than taken from
             // container_info.
-            container.Invoked += delegate(object sender, EventArgs args)
+            thumbnail.Invoked += delegate(object sender, EventArgs args)
             {
                 IMediaExperience experience = null;
 
                 ThumbnailCommand command = sender as ThumbnailCommand;
-                Container type = command.Data[Constants.CONTAINER_PROPERTY] as Container;
+                Container container = command.Data[Constants.CONTAINER_PROPERTY] as Container;
 
                 // CONTAINER_TYPE opens another categories level. Any other type goes to
                 // CreateMediaExperience, and when that returns null, the tap does nothing.
-                if (type.Type == ContainerType.CONTAINER_TYPE)
+                if (container.Type == ContainerType.CONTAINER_TYPE)
                 {
                     experience = new CategoriesExperience();
                 }
                 else
                 {
-                    experience = CategoriesExperience.CreateMediaExperience(type);
+                    experience = CategoriesExperience.CreateMediaExperience(container);
                 }
 
                 if (experience != null)
                 {
-                    MediaLibrary.Current.GoToGallery(experience.CreateGalleryPage(type.ObjectID, type.Name));
+                    MediaLibrary.Current.GoToGallery(experience.CreateGalleryPage(container.ObjectID, container.Name));
                 }
             };
 
-            return container;
+            return thumbnail;
         }
     }
 }
