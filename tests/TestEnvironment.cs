@@ -27,7 +27,7 @@ namespace DVBLink.Tests
             settings.SelectSingleNode("//is_channel_sync_disabled").InnerText = sync_disabled ? "1" : "0";
             settings.SelectSingleNode("//language").InnerText = language;
             settings.Save(Path.Combine(DVBLinkDirectory, "dvblink_settings.xml"));
-            File.Copy(Path.Combine(Root, "001_DVBLinkCommon/languages/English.xml"), Path.Combine(DVBLinkDirectory, "languages/English.xml"), true);
+            File.Copy(Path.Combine(Root, "DVBLinkCommon/languages/English.xml"), Path.Combine(DVBLinkDirectory, "languages/English.xml"), true);
 
             // The library may be mapped by this process already, so it is replaced, never rewritten.
             string library = Path.Combine(ServerDirectory, "mc_config_provider.dll");

@@ -7,7 +7,7 @@ target=/usr/share/tortetix/dvblink
 make -s -C "$here"
 mkdir -p "$target/languages" "$target/server"
 cp "$here/dvblink_settings.xml" "$target/"
-cp "$here/../../001_DVBLinkCommon/languages/English.xml" "$target/languages/"
+cp "$here/../../DVBLinkCommon/languages/English.xml" "$target/languages/"
 cp "$here/build/mc_config_provider.dll" "$target/server/mc_config_provider.dll.new"
 mv "$target/server/mc_config_provider.dll.new" "$target/server/mc_config_provider.dll"
 rm -rf "$target/server/data"
