@@ -259,7 +259,7 @@ namespace DVBLinkBackend
                 MergedChannel channel = channels.Find(delegate(MergedChannel c) { return c.Service == entry.Service; });
                 if (channel != null)
                 {
-                    result.Add(new ChannelIdWithProgram(channel.Id, new MCPrograms(MCGuideHelper.GetProgramInfo(entry.Id))));
+                    result.Add(new ChannelIdWithProgram(channel.Id, new MCPrograms(MCGuideHelper.GetProgramInfo(entry, false))));
                 }
             }
             else if (!String.IsNullOrEmpty(searcher.Keywords))
